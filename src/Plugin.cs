@@ -1,0 +1,20 @@
+using Mimenia.SDK.Config;
+using Mimenia.SDK.Tools;
+using UnityEngine;
+
+/// <summary>
+/// Destroys its object unless the current platform's bit is among the selected platforms.
+/// </summary>
+public class Plugin : MonoBehaviour
+{
+    [SerializeField, BitMask(typeof(PlatformTypes))] private PlatformTypes platforms;
+
+    private void Awake()
+    {
+        var value = (int)platforms;
+        var current = (int)BundleManager.platform;
+        var isActive = (value & current) > 0;
+
+        if (!isActive) Destroy(this.gameObject);
+    }
+}
