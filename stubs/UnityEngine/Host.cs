@@ -1,0 +1,144 @@
+// Stand-in for the Unity engine (part 6: time, and EngineHost - the host that runs the frames; not Unity API).
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        internal static double s_Time, s_Realtime;
+        internal static float s_DeltaTime;
+        internal static int s_FrameCount;
+
+        public static float time => (float)s_Time;
+        public static float deltaTime => s_DeltaTime;
+        public static float realtimeSinceStartup => (float)s_Realtime;
+        internal static int frameCount => s_FrameCount;
+    }
+
+    // Work that completes on a later frame (web requests, scene loads).
+    internal static class Pending
+    {
+        private static readonly System.Collections.Generic.List<(int frame, Action done)> s_Items = new System.Collections.Generic.List<(int, Action)>();
+
+        public static void Add(Action done) => s_Items.Add((Time.s_FrameCount, done));
+
+        public static void Tick()
+        {
+            var due = s_Items.FindAll(i => i.frame < Time.s_FrameCount);
+            s_Items.RemoveAll(i => i.frame < Time.s_FrameCount);
+            foreach (var (_, done) in due) done();
+        }
+
+        public static void Reset() => s_Items.Clear();
+    }
+
+    // Runs the simulated frames of the stand-in engine. Not part of Unity's API.
+    public static class EngineHost
+    {
+        private static string s_DataFolder;
+
+        public static float FrameSeconds { get; set; } = 0.1f;
+
+        // When on, AddComponent fills the new component's empty serialized Unity-object fields with blank
+        // stand-ins (child objects, blank art) before its Awake - see AutoWire.cs. Off by default.
+        public static bool AutoWire { get; set; }
+
+        // The last URL given to Application.OpenURL (null after Reset).
+        public static string LastOpenedUrl { get; internal set; }
+
+        public static string DataFolder
+        {
+            get => s_DataFolder ??= DefaultDataFolder();
+            set
+            {
+                var full = string.IsNullOrEmpty(value) ? DefaultDataFolder() : Path.GetFullPath(value);
+                if (full == s_DataFolder) return;
+                s_DataFolder = full;
+                PlayerPrefs.Unload();
+            }
+        }
+
+        private static string DefaultDataFolder()
+        {
+            var env = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+            return Path.GetFullPath(string.IsNullOrEmpty(env) ? Path.Combine(Directory.GetCurrentDirectory(), "gamedata") : env);
+        }
+
+        // One frame: time moves on, finished requests and loads complete, Start/Update, coroutines,
+        // LateUpdate, then the destroys that are due.
+        public static void Step()
+        {
+            if (!s_RuntimeInitDone) RunRuntimeInitializers();
+            Engine.DestroyDue(); // destroys asked for between frames belong to the frame that just ended
+            Time.s_FrameCount++;
+            Time.s_DeltaTime = FrameSeconds;
+            Time.s_Time += FrameSeconds;
+            Time.s_Realtime += FrameSeconds;
+            Pending.Tick();
+            Engine.UpdatePhase();
+            Coroutines.Resume();
+            Engine.LateUpdatePhase();
+            Engine.DestroyDue();
+        }
+
+        private static bool s_RuntimeInitDone;
+
+        // Unity calls [RuntimeInitializeOnLoadMethod] statics after the scene has loaded: here, at the first frame.
+        private static void RunRuntimeInitializers()
+        {
+            s_RuntimeInitDone = true;
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var n = asm.GetName().Name ?? "";
+                if (asm.IsDynamic || n.StartsWith("System") || n.StartsWith("Microsoft") || n.StartsWith("xunit") || n == "netstandard" || n == "mscorlib") continue;
+                Type[] types;
+                try { types = asm.GetTypes(); }
+                catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
+                foreach (var t in types)
+                {
+                    if (t == null) continue;
+                    foreach (var m in t.GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    {
+                        if (!m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false) || m.GetParameters().Length != 0 || m.ContainsGenericParameters) continue;
+                        try { m.Invoke(null, null); }
+                        catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+                    }
+                }
+            }
+        }
+
+        // Steps frames until `seconds` of simulated time have passed.
+        public static void Run(float seconds)
+        {
+            int frames = (int)Math.Ceiling(seconds / FrameSeconds - 1e-4);
+            for (int i = 0; i < frames; i++) Step();
+        }
+
+        public static void SendApplicationPause(bool paused)
+        {
+            Engine.Broadcast("OnApplicationPause", paused);
+            if (paused) PlayerPrefs.Save();
+        }
+
+        public static void SendApplicationQuit()
+        {
+            Engine.Broadcast("OnApplicationQuit");
+            PlayerPrefs.Save();
+        }
+
+        // Destroys every object and resets time, coroutines, pending requests and loads (for tests).
+        public static void Reset()
+        {
+            Engine.Reset();
+            Coroutines.Reset();
+            s_RuntimeInitDone = false;
+            Pending.Reset();
+            Time.s_Time = Time.s_Realtime = 0;
+            Time.s_DeltaTime = 0f;
+            Time.s_FrameCount = 0;
+            PlayerPrefs.Unload();
+            Application.ResetState();
+        }
+    }
+}

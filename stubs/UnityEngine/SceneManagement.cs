@@ -1,0 +1,16 @@
+// Stand-in for the Unity engine (part 16: UnityEngine.SceneManagement - no scene assets, loads just complete).
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public static class SceneManager
+    {
+        // There are no scene assets in the stand-in: the operation completes on the next frame.
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            var op = new AsyncOperation();
+            Pending.Add(op.Complete);
+            return op;
+        }
+    }
+}
