@@ -4,7 +4,6 @@ using Mimenia.SDK.Quests;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Tutorial;
 using Mimenia.SDK.SocialPlatforms;
 using Mimenia.SDK.Tools;
 

@@ -5,7 +5,6 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Tutorial;
 
 /// <summary>
 /// View that redirects the daily bonus item effects to ItemDropPoint and plays them after

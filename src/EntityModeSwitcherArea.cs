@@ -1,8 +1,6 @@
 using Mimenia.SDK;
-using Mimenia.SDK.Analytics;
 using Mimenia.SDK.Config;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Helpers;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using JetBrains.Annotations;

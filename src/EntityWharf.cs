@@ -14,7 +14,7 @@ using UnityEngine;
 
 
 [RequireComponent(typeof(ComponentMapObject))]
-public class EntityWharf : EntityBase
+public class EntityWharf : EntityPort
 {
     [SerializeField] private int requestCount = 0;
     [SerializeField, Id(typeof(TaskDatabase)), Tooltip("Генератор заказов доски")]
@@ -40,6 +40,7 @@ public class EntityWharf : EntityBase
     public EntityPort.Request[] Requests = new EntityPort.Request[0];
     public Vehicle Vehicle { get; private set; }
     public bool IsUnlocked => Player.level >= RequiredLevel;
+    public override int Level => RequiredLevel;
     /// <summary> Сколько заявок генерирует. Не учитывает очищение очереди прокачкой. </summary>
     public int RequestCount => requestCount;
     /// <summary>Ссылка на Database таблицу заказов доски.</summary>
@@ -72,7 +73,7 @@ public class EntityWharf : EntityBase
         data.OnSelectFirst += OnSelect;
     }
 
-    public bool OnSelect(bool isCurrent)
+    public override bool OnSelect(bool isCurrent)
     {
         if (!isCurrent) return false;
 
@@ -88,6 +89,12 @@ public class EntityWharf : EntityBase
     }
 
 
+
+    /// <summary> Fills the request with the player's goods; the board hears of it once it is complete </summary>
+    public void Fill(EntityPort.Request _request)
+    {
+        _request.Quest.Fill(ViewGameObject, () => OnRequestComplete.Execute(_request));
+    }
 
     public bool HaveCompleteQuests()
     {

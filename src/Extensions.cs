@@ -135,6 +135,19 @@ public static class Extensions
         return -1;
     }
 
+    /// <summary> The element at the index, or the default when the index is out of the list </summary>
+    public static T Get<T>(this IList<T> _list, int _index, T _default)
+    {
+        return _list != null && _index >= 0 && _index < _list.Count ? _list[_index] : _default;
+    }
+
+    /// <summary> Adds the element unless the list holds it already </summary>
+    public static void AddOnce<T>(this List<T> _list, T _item)
+    {
+        if (!_list.Contains(_item))
+            _list.Add(_item);
+    }
+
     public static T First<T>(this IEnumerable<T> _collection) where T : class
     {
         if (_collection != null)
@@ -148,6 +161,24 @@ public static class Extensions
     public static T GetRandom<T>(this IList<T> _list)
     {
         return _list == null || _list.Count == 0 ? default(T) : _list[UnityEngine.Random.Range(0, _list.Count)];
+    }
+
+    /// <summary> The horizontal part of the vector: (x, z) </summary>
+    public static Vector2 xz(this Vector3 _vector)
+    {
+        return new Vector2(_vector.x, _vector.z);
+    }
+
+    /// <summary> The world centre of the box </summary>
+    public static Vector3 GetPoint(this BoxCollider _collider)
+    {
+        return _collider.transform.position;
+    }
+
+    /// <summary> A random horizontal offset: x and z between _min and _max, times the scale </summary>
+    public static Vector3 RandomXZ(Vector3 _scale, float _min, float _max)
+    {
+        return new Vector3(UnityEngine.Random.Range(_min, _max) * _scale.x, 0f, UnityEngine.Random.Range(_min, _max) * _scale.z);
     }
 
     public static string Localize(this string _key)

@@ -5,6 +5,7 @@ using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
+using Mimenia.SDK.Tools;
 using JetBrains.Annotations;
 using UnityEngine;
 

@@ -6,6 +6,7 @@ using UnityEngine.Events;
 using Mimenia.SDK;
 using UnityEngine.EventSystems;
 using Mimenia.SDK.GUI;
+using Mimenia.SDK.Items;
 
 /// <summary> Префаб иконки предмета </summary>
 public class ItemPrefab : GUIItem, IPointerDownHandler, IPointerUpHandler
@@ -311,8 +312,8 @@ public class ItemPrefab : GUIItem, IPointerDownHandler, IPointerUpHandler
                 break;
             case EntryTypes.Item:
                 ItemData iData = (ItemData)Entry;
-                // Items only get a hint when their category is above NormalItem.
-                if (iData.Category > Category.NormalItem)
+                // Items only get a hint when their category is above Resource (plain goods).
+                if (iData.Category > ItemCategory.Resource)
                 {
                     GUIManager.Instance.GetWindow<UIItemHint>().Init((ItemData)Entry, transform);
                 }

@@ -11,14 +11,6 @@ using System.Text.Json;
 /// </summary>
 public class JsonObject : Dictionary<string, object>
 {
-    public T Get<T>(string _key, T _default = default(T))
-    {
-        object value;
-        if (!TryGetValue(_key, out value) || value == null)
-            return _default;
-        return JsonValue.Convert(value, _default);
-    }
-
     public static JsonObject FromJson(string _json)
     {
         if (string.IsNullOrEmpty(_json))
@@ -162,8 +154,12 @@ internal static class JsonValue
 
 public static class JSONHelper
 {
-    public static T Get<T>(JsonObject _data, string _key, T _default = default(T))
+    /// <summary> The value of the key as T; the default when the object is null or has no such value </summary>
+    public static T Get<T>(this JsonObject _data, string _key, T _default = default(T))
     {
-        return _data == null ? _default : _data.Get(_key, _default);
+        object value;
+        if (_data == null || !_data.TryGetValue(_key, out value) || value == null)
+            return _default;
+        return JsonValue.Convert(value, _default);
     }
 }

@@ -1,4 +1,5 @@
 using Mimenia.SDK.Quests;
+using System.Linq;
 using System.Collections.Generic;
 
 public class TaskDatabase : Database

@@ -114,7 +114,7 @@ public class UIDailyBonus : WindowBase
 
         for (var i = 0; i < _rewards.Length; i++)
         {
-            var day = (DayItemPrefab)daysList.getElement(i);
+            var day = daysList.GetItem<DayItemPrefab>(i);
             allDays[i] = day;
             day.Show(i, bonusPosition, _rewards[i]);
             yield return new WaitForSeconds(AnimationTime);

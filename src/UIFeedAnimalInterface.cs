@@ -3,7 +3,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
-using Mimenia.SDK.Tutorial;
 
 /// <summary>
 /// Feeding panel for animals: dragging a recipe onto an animal in the same yard queues food, and

@@ -5,6 +5,7 @@ using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using System.Collections.Generic;
 using UnityEngine;
+using VIPBonus = Mimenia.SDK.VIPBonus;
 
 /// <summary>
 /// Интерфейс для уборки препятствий

@@ -4,6 +4,7 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 using UnityEngine.UI;
+using Tools = Mimenia.SDK.Tools;
 
 /// <summary>
 /// Window for an EntityMine: before repair it shows the repair cost and time, after repair the

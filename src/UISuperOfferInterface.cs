@@ -2,7 +2,8 @@ using Mimenia.SDK;
 using Mimenia.SDK.IAP;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.VIP;
+using Mimenia.SDK.GUI;
+using static Mimenia.SDK.VIP;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -85,8 +86,8 @@ public class UISuperOfferInterface : WindowBase
         }
         else
         {
-            mode.Mode = myOffer.myGood.Booster == BoosterType.Speed ? 1 : 2;
-            var boosterSettings = myOffer.myGood.Booster.GetSettings();
+            mode.Mode = myOffer.myGood.Booster == BoosterType.Fertilizer ? 1 : 2;
+            var boosterSettings = GetSettings(myOffer.myGood.Booster);
             description.text = boosterSettings.Description;
             oldPricePanel.SetActive(false);
 

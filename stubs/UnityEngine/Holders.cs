@@ -92,6 +92,14 @@ namespace UnityEngine
         }
         public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_State;
+
+        // The state and the bools that are on, for the host's screen.
+        public override string ToString()
+        {
+            var on = new List<string>();
+            foreach (var pair in m_Bools) if (pair.Value) on.Add(pair.Key);
+            return (m_State.m_Name ?? "-") + (on.Count > 0 ? " [" + string.Join(", ", on) + "]" : "");
+        }
     }
 
     public struct Ray

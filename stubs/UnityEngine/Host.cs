@@ -33,6 +33,43 @@ namespace UnityEngine
         public static void Reset() => s_Items.Clear();
     }
 
+    // As in Unity, the continuations of async code run on the game's thread, within the frames.
+    internal sealed class MainThreadContext : System.Threading.SynchronizationContext
+    {
+        public static readonly MainThreadContext Instance = new MainThreadContext();
+        private readonly System.Collections.Generic.Queue<(System.Threading.SendOrPostCallback, object)> m_Posted = new System.Collections.Generic.Queue<(System.Threading.SendOrPostCallback, object)>();
+
+        public override void Post(System.Threading.SendOrPostCallback d, object state)
+        {
+            lock (m_Posted) m_Posted.Enqueue((d, state));
+        }
+
+        public static void Install()
+        {
+            if (Current != Instance) SetSynchronizationContext(Instance);
+        }
+
+        public void Run()
+        {
+            while (true)
+            {
+                (System.Threading.SendOrPostCallback d, object state) item;
+                lock (m_Posted)
+                {
+                    if (m_Posted.Count == 0) return;
+                    item = m_Posted.Dequeue();
+                }
+                try { item.d(item.state); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        public void Clear()
+        {
+            lock (m_Posted) m_Posted.Clear();
+        }
+    }
+
     // Runs the simulated frames of the stand-in engine. Not part of Unity's API.
     public static class EngineHost
     {
@@ -71,6 +108,8 @@ namespace UnityEngine
         {
             if (!s_RuntimeInitDone) RunRuntimeInitializers();
             Engine.DestroyDue(); // destroys asked for between frames belong to the frame that just ended
+            MainThreadContext.Install();
+            MainThreadContext.Instance.Run();
             Time.s_FrameCount++;
             Time.s_DeltaTime = FrameSeconds;
             Time.s_Time += FrameSeconds;
@@ -130,6 +169,8 @@ namespace UnityEngine
         // Destroys every object and resets time, coroutines, pending requests and loads (for tests).
         public static void Reset()
         {
+            MainThreadContext.Install();
+            MainThreadContext.Instance.Clear();
             Engine.Reset();
             Coroutines.Reset();
             s_RuntimeInitDone = false;

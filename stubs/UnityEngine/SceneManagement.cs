@@ -9,7 +9,11 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
-            Pending.Add(op.Complete);
+            Pending.Add(() =>
+            {
+                Debug.Log("Scene loaded: " + sceneName + " (" + mode + ")");
+                op.Complete();
+            });
             return op;
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Mimenia.SDK.Analytics;
 using Mimenia.SDK.Editor;
 using UnityEngine;
 using Mimenia.SDK.GUI;
@@ -389,6 +388,7 @@ namespace Mimenia.SDK
 
             CanSave += OnCanSave;
             OnLoaded += OnLoad;
+            OnSaved += OnSave;
         }
 
         private void CheckComponents()
@@ -452,9 +452,7 @@ namespace Mimenia.SDK
             var script = GetComponent(_type);
             Components.Remove(script);
 
-            // The folder is looked up by the type name, while AddComponent uses the type's
-            // NameFull. The two agree only when those names match.
-            RemoveFolder(_type.Name);
+            RemoveFolder(_type.GetStaticFieldValue<string>("NameFull"));
         }
 
         #endregion

@@ -24,6 +24,10 @@ namespace Facebook.Unity
     {
     }
 
+    public interface IAppRequestResult : IResult
+    {
+    }
+
     public interface ILoginResult : IResult
     {
         AccessToken AccessToken { get; }
@@ -46,7 +50,7 @@ namespace Facebook.Unity
         }
     }
 
-    internal sealed class FBResult : IGraphResult, ILoginResult
+    internal sealed class FBResult : IGraphResult, ILoginResult, IAppRequestResult
     {
         public string Error { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
@@ -110,6 +114,15 @@ namespace Facebook.Unity
                 ResultDictionary = new Dictionary<string, object> { { "data", new List<object>() } },
                 RawResult = "{\"data\":[]}"
             });
+        }
+
+        // An invite to the player's friends: the stand-in has no friends, so it reaches nobody.
+        public static void AppRequest(string _message, string title = null, FacebookDelegate<IAppRequestResult> callback = null)
+        {
+            if (callback == null) return;
+            callback(IsLoggedIn
+                ? new FBResult { ResultDictionary = new Dictionary<string, object> { { "to", new List<object>() } }, RawResult = "{\"to\":[]}" }
+                : new FBResult { Error = "Not logged in", RawResult = string.Empty });
         }
     }
 }

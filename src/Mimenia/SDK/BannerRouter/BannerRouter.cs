@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 using System.Collections.Generic;
@@ -111,7 +112,7 @@ namespace Mimenia.SDK.BannerRouter
                 Player.OnAfterLoaded += OnLoaded;
                 Player.OnLevelUp += OnLevelUp;
 
-                if (Player.Current.LoadingPhase >= Player.LoadingPhaseEnum.LOADED)
+                if (Player.Current.LoadingPhase >= Player.LoadPhase.Success)
                 {
                     OnLoaded(Player.Current, true);
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.IAP;
 using Mimenia.SDK.Items;
@@ -208,9 +209,7 @@ namespace Mimenia.SDK.IAP
             var tag = _data.Get<string>("o");
 
             Offer = null;
-            // Only the booster list is searched, so a saved ruby or coin offer is not restored and
-            // the saved timeout is kept as it is.
-            foreach (var offer in offers)
+            foreach (var offer in offers.Concat(offers_ruby).Concat(offers_coin))
             {
                 if (offer._tag != tag) continue;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Mimenia.SDK.Json;
 using UnityEngine.Networking;
 using System.Collections;
 using UnityEngine;
@@ -78,9 +77,12 @@ namespace Mimenia.SDK.Networking
                 return null;
             }
 
-            // Entries restored from JSON are appended with no duplicate check.
+            // An entry restored again (the list is read on every load event) keeps the known file.
             LoadedFile result = LoadedFile.Create(string.Empty, Path, FileType.NONE);
             result.Deserialize(_data);
+            LoadedFile known = Files.Find(_file => _file.Type == result.Type && _file.Name == result.Name);
+            if (known != null)
+                return known;
             Files.Add(result);
             changed = true;
             return result;
@@ -284,7 +286,7 @@ namespace Mimenia.SDK.Networking
         public void Deserialize(string _data)
         {
             // Empty input leaves the list as is. Restored entries are added to the list, not
-            // swapped in.
+            // swapped in; entries already in the list are kept.
             if (string.IsNullOrEmpty(_data))
             {
                 return;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Mimenia.SDK.Bundle;
 using Mimenia.SDK.Config;
 using Mimenia.SDK.Tools;
 using GoogleMobileAds.Api;

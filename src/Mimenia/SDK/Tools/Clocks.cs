@@ -26,7 +26,18 @@ namespace Mimenia.SDK.Tools
         private static readonly Queue<Action> calls = new Queue<Action>();
         private long lastTick;
 
-        public static event Action OnTick;
+        private static event Action onTick;
+
+        /// <summary> Raised each second; a listener starts the clock </summary>
+        public static event Action OnTick
+        {
+            add
+            {
+                var unused = Instance;
+                onTick += value;
+            }
+            remove { onTick -= value; }
+        }
 
         /// <summary>
         /// Local date and time; it moves on with the game's frames.
@@ -61,7 +72,7 @@ namespace Mimenia.SDK.Tools
             startRealtime = Time.realtimeSinceStartup;
             timers.Clear();
             calls.Clear();
-            OnTick = null;
+            onTick = null;
         }
 
         public static void Subscribe(object _owner, long _time, Action _onReached)
@@ -175,7 +186,7 @@ namespace Mimenia.SDK.Tools
                 }
             }
 
-            OnTick.Execute();
+            onTick.Execute();
         }
     }
 }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.MinigameCore;
-using Mimenia.SDK.Packages;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

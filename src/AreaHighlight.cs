@@ -1,0 +1,29 @@
+using UnityEngine;
+
+/// <summary> The mark over the zone that the player is buying </summary>
+public class AreaHighlight : MonoBehaviour
+{
+    public static AreaHighlight instance { get; private set; }
+
+    public Area Area { get; private set; }
+
+    private void Awake()
+    {
+        instance = this;
+    }
+
+    /// <summary> Covers the zone </summary>
+    public void ShowHighlight(Area _area)
+    {
+        Area = _area;
+        transform.position = _area.Center;
+        transform.localScale = _area.Size;
+        gameObject.SetActive(true);
+    }
+
+    public void HideHighlight()
+    {
+        Area = null;
+        gameObject.SetActive(false);
+    }
+}

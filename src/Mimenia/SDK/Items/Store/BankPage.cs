@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using Mimenia.SDK.IAP;
+
+namespace Mimenia.SDK.Items.Store
+{
+    /// <summary> A page of the bank: the bank bundles that sell one currency </summary>
+    public class BankPage
+    {
+        public readonly int ItemId;
+        public readonly List<VirtualGood> Bundles;
+
+        public BankPage(int _itemId)
+        {
+            ItemId = _itemId;
+            Bundles = BankBundles.list != null ? BankBundles.list.FindAll(good => good.id == _itemId) : new List<VirtualGood>();
+        }
+
+        public string Title
+        {
+            get
+            {
+                var data = ItemDatabase.instance[ItemId];
+                return data != null ? data.name.Localize() : string.Empty;
+            }
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using UnityEngine;
+
+/// <summary>
+/// Shows one of its child objects at a time: the mode is the index of the shown child, and a
+/// mode can also be chosen by the child's name. A mode without such a child hides them all.
+/// </summary>
+public class ModeSwitcher : MonoBehaviour
+{
+    private int mode = -1;
+
+    /// <summary> The name of the current mode </summary>
+    public string ModeName { get; private set; }
+
+    public int Mode
+    {
+        get { return mode; }
+        set
+        {
+            mode = value;
+            ModeName = value >= 0 && value < transform.childCount ? transform.GetChild(value).name : null;
+            for (int i = 0; i < transform.childCount; i++)
+                transform.GetChild(i).gameObject.SetActive(i == value);
+        }
+    }
+
+    /// <summary> Shows the child of that name </summary>
+    public void SetMode(string _name)
+    {
+        int index = -1;
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            if (transform.GetChild(i).name == _name)
+                index = i;
+        }
+        Mode = index;
+        ModeName = _name;
+    }
+}
+
+public enum SwitchType
+{
+    OFF,
+    ON
+}
+
+/// <summary> A switcher of two modes, its children named OFF and ON </summary>
+public class EntityModeSwitcher : ModeSwitcher
+{
+    private SwitchType switchType;
+
+    public new SwitchType Mode
+    {
+        get { return switchType; }
+        set
+        {
+            switchType = value;
+            SetMode(value.ToString());
+        }
+    }
+}

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using Mimenia.SDK;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Tools;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The festival market, opened by a tap on the festival: the goods on sale to buy, and the player's
+/// goods to load for a sale (up to MaxBuyItemsCount kinds), whose coins come after the wait.
+/// </summary>
+public class UIFestival : WindowBase
+{
+    [SerializeField] private Text info;
+    [SerializeField] private GUIList goods;
+    [SerializeField] private GUIList storage;
+    [SerializeField] private Text load;
+    [SerializeField] private Button sell;
+
+    private readonly List<Item> loaded = new List<Item>();
+
+    private static FestivalManager Festival => FestivalManager.Instance;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        sell.onClick.AddListener(Sell);
+    }
+
+    public override void OnOpen()
+    {
+        loaded.Clear();
+        Clocks.OnTick += Refresh;
+        Refresh();
+    }
+
+    public override void OnClose()
+    {
+        Clocks.OnTick -= Refresh;
+    }
+
+    private void Refresh()
+    {
+        var player = Player.Current;
+        int wait = Mathf.Max(0, (int) (Festival.NextAvailable - Clocks.DateTimeNow).TotalSeconds);
+        info.text = Festival.IsAvailable
+            ? (Festival.IsPendingReward ? "Coins to collect at the festival: " + Festival.RewardCount : "The market is open")
+            : "Selling for " + Festival.RewardCount + " coins, ready in " + Clocks.SecToTime(wait);
+
+        goods.Clear();
+        for (int i = 0; i < Festival.Items.Count; i++)
+        {
+            var item = Festival.Items[i];
+            goods.GetItem<UITradeRow>().Init((i + 1).ToString(), item.Data.name + " x" + item.Count + (item.IsBought ? " (sold)" : " for " + Festival.GetBuyPrice(item).Count + " coins"),
+                item.IsBought ? (Action) null : () => Act(() => Festival.Buy(item)));
+        }
+
+        storage.Clear();
+        foreach (var data in ItemDatabase.instance.entries)
+        {
+            int count = Mathf.Min(player.Items.ItemCount(data.id), Festival.GetMaxBuyCount(data));
+            if (data.Category == ItemCategory.Currency || count <= 0 || !Festival.IsAvailable)
+                continue;
+            var entry = new Item(data, count);
+            bool canLoad = loaded.Count < Festival.MaxBuyItemsCount && !loaded.Exists(_i => _i.id == data.id);
+            storage.GetItem<UITradeRow>().Init(data.name, data.name + " x" + count + " sells for " + Festival.GetSellPrice(entry).Count + " coins",
+                canLoad ? () => Act(() => loaded.Add(entry)) : (Action) null);
+        }
+
+        int price = 0;
+        var names = new List<string>();
+        foreach (var item in loaded)
+        {
+            price += (int) Festival.GetSellPrice(item).Count;
+            names.Add(item.Data.name + " x" + item.Count);
+        }
+        load.text = loaded.Count > 0 ? "To sell: " + string.Join(", ", names) + " for " + price + " coins in " + Clocks.SecToTime(Festival.GetWaitTime(loaded)) : string.Empty;
+        sell.gameObject.SetActive(loaded.Count > 0 && Festival.IsAvailable);
+    }
+
+    private void Act(Action _action)
+    {
+        _action();
+        Refresh();
+    }
+
+    private void Sell()
+    {
+        if (Festival.Sell(loaded))
+            loaded.Clear();
+        Refresh();
+    }
+}

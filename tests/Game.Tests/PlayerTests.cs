@@ -1,0 +1,141 @@
+using System;
+using Firebase.Functions;
+using Mimenia.SDK;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Tools;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class PlayerTests : GameTest
+    {
+        [Fact]
+        public void SavedProfileLoadsOnTheNextStart()
+        {
+            var player = StartGame();
+            Assert.True(player.IsNewProfile);
+            player.Items.AddItem(ItemDatabase.instance.basicCurrencyId, 7);
+            int coins = player.Items.ItemCount(ItemDatabase.instance.basicCurrencyId);
+            player.level = 3;
+
+            player = Restart();
+
+            Assert.False(player.IsNewProfile);
+            Assert.Equal(3, player.level);
+            Assert.Equal(coins, player.Items.ItemCount(ItemDatabase.instance.basicCurrencyId));
+        }
+
+        [Fact]
+        public void AutosaveWritesTheNewestSlot()
+        {
+            StartGame();
+            Assert.False(PlayerPrefs.HasKey("data_0"));
+            EngineHost.Run(181f);
+            Assert.True(PlayerPrefs.HasKey("data_0"));
+        }
+
+        [Fact]
+        public void BrokenNewestSlotFallsBackToTheNextOne()
+        {
+            var player = StartGame();
+            player.level = 4;
+            // The second start keeps the save in data_1 too.
+            Restart();
+            Quit();
+            PlayerPrefs.SetString("data_0", "{broken");
+
+            player = StartGame();
+
+            Assert.True(player.Loaded);
+            Assert.Equal(4, player.level);
+        }
+
+        [Fact]
+        public void FailedLoadShowsTheErrorDialogAndFixLoadsTheBackup()
+        {
+            var player = StartGame();
+            player.level = 2;
+            player = Restart();
+            player.level = 5;
+            Quit();
+            // The newest slot holds items that can't be read.
+            var slot = JsonObject.FromJson(PlayerPrefs.GetString("data_0"));
+            slot["it"] = "{\"i\":[5]}";
+            PlayerPrefs.SetString("data_0", slot.ToJson());
+
+            player = StartGame();
+
+            Assert.Equal(Player.LoadPhase.Failed, player.LoadingPhase);
+            Assert.True(Scene.Gui.GetWindow<UIDialog>().IsOpened);
+            PlayerInput.Click("fix");
+            for (int i = 0; i < 20; i++)
+                EngineHost.Step();
+            Assert.True(player.Loaded);
+            Assert.Equal(2, player.level);
+        }
+
+        [Fact]
+        public void DayChangesAtFiveInTheMorning()
+        {
+            var player = StartGame();
+            DateTime now = Clocks.DateTimeNow;
+            DateTime dayStart = now.Date.AddHours(now.Hour >= 5 ? 5 : -19);
+
+            player.LastSaveUpdated = dayStart.AddMinutes(1);
+            Assert.False(player.IsDateChangedNow);
+            player.LastSaveUpdated = dayStart.AddMinutes(-1);
+            Assert.True(player.IsDateChangedNow);
+        }
+
+        [Fact]
+        public void PurchasesAreValidatedAndSaved()
+        {
+            var player = StartGame();
+            // As in the game, the check continues on the default task scheduler, not on the test runner's.
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                EngineHost.Step();
+                player.LifeTimeValue.RegisterPurchase(new PlayerValue.PurchaseData("receipt", "t1", "pack", "USD", 1.99f));
+            }).Wait();
+            // The answer comes back on a later frame.
+            for (int i = 0; i < 100 && !player.LifeTimeValue.isCheating; i++)
+            {
+                System.Threading.Thread.Sleep(1);
+                EngineHost.Step();
+            }
+            Assert.True(player.LifeTimeValue.isCheating);
+
+            player = Restart();
+
+            Assert.Equal(1, player.LifeTimeValue.GetBuyCount("pack"));
+            Assert.True(player.LifeTimeValue.isCheating);
+            Assert.False(player.LifeTimeValue.isPaying);
+        }
+
+        [Fact]
+        public void LevelUpPutsNewBuildingsOnTheNews()
+        {
+            var player = StartGame();
+            int id = EntityDatabase.GetNews(2).NewEntities[0].id;
+            Assert.False(player.IsNewBuilding(id));
+            player.Items.AddItem(ItemDatabase.instance.experienceId, ItemDatabase.instance.levels[1]);
+            Assert.True(player.level >= 2);
+            Assert.True(player.IsNewBuilding(id));
+        }
+
+        [Fact]
+        public void DialogButtonRunsItsActionAndCloses()
+        {
+            StartGame();
+            bool pressed = false;
+            UIDialog.Show("title", "text", new UIDialog.ButtonBlue("ok", () => pressed = true));
+            var dialog = Scene.Gui.GetWindow<UIDialog>();
+            Assert.True(dialog.IsOpened);
+            PlayerInput.Click("ok");
+            Assert.True(pressed);
+            Assert.False(dialog.IsOpened);
+        }
+    }
+}
