@@ -3,6 +3,7 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;
+using Mimenia.SDK.Plugins;
 using Pathfinding;
 using UnityEngine;
 
@@ -166,7 +167,15 @@ public class AreaManager : PlayerStored
         if (_player != Player)
             return;
         foreach (Area area in Areas)
+        {
+            // A timer that ran out while the game was closed: the zone has loaded open, its reward is due.
+            if (area.Unlocked && area.UnlockFinishTime > 0)
+            {
+                area.UnlockFinishTime = 0;
+                _player.Items.AddItems(area.Reward, gameObject, StatisticTag.SLOTBUY, ProcessMethod.NoCheck, DisplayType.Normal);
+            }
             area.Apply(false);
+        }
     }
 
     #region Save / Load

@@ -49,7 +49,7 @@ public class BannerRouterButton : BannerButton
 
 	private void StartTimer(int _time)
 	{
-		Clocks.CallIn(ShowIcon, _time);
+		Clocks.Subscribe(this, Clocks.UnixTime + _time, ShowIcon);
 	}
 
 	private void ShowIcon()

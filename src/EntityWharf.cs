@@ -227,6 +227,8 @@ public class EntityWharf : EntityPort
     {
         base.OnViewEnable();
         Ship = ViewObject.GetComponentInChildren<FlyingShip>();
+        // A ship that was away when saved stays away until it is due back.
+        if (!IsTask) Ship.ReturnTime = NextArriveTime;
 
         OnGotReward += Ship.StopRewardEffect;
 
@@ -331,6 +333,7 @@ public class EntityWharf : EntityPort
         }
         data["r"] = reqs;
         data["s"] = SendCount;
+        data["in"] = IsTask;
 
         // The key is written only for a pending arrival; loading a missing key gives 0, which
         // means no trip is scheduled.
@@ -344,6 +347,7 @@ public class EntityWharf : EntityPort
         base.Deserialize(_data);
         NextArriveTime = JSONHelper.Get(_data, "a", 0L);
         SendCount = JSONHelper.Get(_data, "s", 0);
+        IsTask = JSONHelper.Get(_data, "in", false);
 
         JsonArray reqs = JSONHelper.Get(_data, "r", (JsonArray)null);
         if (reqs != null)

@@ -110,7 +110,7 @@ internal static class JsonValue
     {
         using (var stream = new MemoryStream())
         {
-            using (var writer = new Utf8JsonWriter(stream))
+            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions {Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping}))
                 Write(writer, _value);
             return Encoding.UTF8.GetString(stream.ToArray());
         }

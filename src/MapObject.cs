@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 /// <summary> The view of an entity as an object on the map: it takes taps and drops, and can be dragged </summary>
-public class MapObject : MonoBehaviour, IClickable, IDropTarget, IDragHandler, IEndDragHandler
+public class MapObject : MonoBehaviour, IClickable, IDropTarget, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     public ComponentMapObjectData Data;
 
@@ -46,6 +46,15 @@ public class MapObject : MonoBehaviour, IClickable, IDropTarget, IDragHandler, I
         onCancel = _onCancel;
         isDragging = true;
         FollowPointer();
+    }
+
+    /// <summary> A draggable object is moved by the player: it stays where it is dropped, or goes back </summary>
+    public void OnBeginDrag(PointerEventData _eventData)
+    {
+        if (isDragging || Data == null || !Data.IsDraggable)
+            return;
+        Vector3 start = transform.position;
+        StartDrag(() => Data.Entity.ViewObjectPosition = transform.position, () => transform.position = start);
     }
 
     public void OnDrag(PointerEventData _eventData)

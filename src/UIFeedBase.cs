@@ -145,11 +145,13 @@ public abstract class UIFeedBase : WindowBase
             job.OnProduceEnqueue -= OnProduceEnqueue;
             job.OnProduceBegin -= OnProduceBegin;
             job.OnProduceFinish -= OnProduceEnd;
+            job.OnDropsClaimed -= OnDropsClaimed;
             if (!_subscribe)
                 continue;
             job.OnProduceEnqueue += OnProduceEnqueue;
             job.OnProduceBegin += OnProduceBegin;
             job.OnProduceFinish += OnProduceEnd;
+            job.OnDropsClaimed += OnDropsClaimed;
         }
     }
 
@@ -359,6 +361,11 @@ public abstract class UIFeedBase : WindowBase
     protected virtual void OnQueueUpdate()
     {
         RefreshProgress();
+    }
+
+    private void OnDropsClaimed(ComponentJobQueueData _data)
+    {
+        OnQueueUpdate();
     }
 
     private static void RefreshProgress()

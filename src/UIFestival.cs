@@ -18,6 +18,7 @@ public class UIFestival : WindowBase
     [SerializeField] private GUIList storage;
     [SerializeField] private Text load;
     [SerializeField] private Button sell;
+    [SerializeField] private Button closeButton;
 
     private readonly List<Item> loaded = new List<Item>();
 
@@ -27,18 +28,21 @@ public class UIFestival : WindowBase
     {
         base.Awake();
         sell.onClick.AddListener(Sell);
+        closeButton.onClick.AddListener(Close);
     }
 
     public override void OnOpen()
     {
         loaded.Clear();
         Clocks.OnTick += Refresh;
+        Player.Current.Entities.GetEntity<EntityFestival>().OnRewardTaken += Refresh;
         Refresh();
     }
 
     public override void OnClose()
     {
         Clocks.OnTick -= Refresh;
+        Player.Current.Entities.GetEntity<EntityFestival>().OnRewardTaken -= Refresh;
     }
 
     private void Refresh()

@@ -15,6 +15,7 @@ public class UIWharf : WindowBase
     [SerializeField] private Text info;
     [SerializeField] private GUIList orders;
     [SerializeField] private Button speedUp;
+    [SerializeField] private Button closeButton;
 
     private EntityWharf wharf;
 
@@ -22,6 +23,7 @@ public class UIWharf : WindowBase
     {
         base.Awake();
         speedUp.onClick.AddListener(SpeedUp);
+        closeButton.onClick.AddListener(Close);
     }
 
     protected override bool TryOpen()
@@ -48,7 +50,8 @@ public class UIWharf : WindowBase
     private void Refresh()
     {
         bool away = !wharf.IsTask && wharf.SecondsTillArrival > 0;
-        info.text = (away ? "The ship is back in " : "The ship is in, it sails in ") + Clocks.SecToTime(wharf.SecondsTillArrival);
+        info.text = wharf.IsTask ? "The ship is in, it sails in " + Clocks.SecToTime(wharf.SecondsTillArrival)
+            : away ? "The ship is back in " + Clocks.SecToTime(wharf.SecondsTillArrival) : "The ship is coming in";
         speedUp.gameObject.SetActive(away);
 
         orders.Clear();
@@ -74,6 +77,10 @@ public class UIWharf : WindowBase
     private void SpeedUp()
     {
         var price = new Item(ItemDatabase.instance.bankCurrencyId, GamePricing.SpeedUpPrice(wharf.SecondsTillArrival));
-        Payment.Pay(price, StatisticTag.RECIPE_SPEEDUP, () => wharf.SpeedUp(), null, gameObject);
+        Payment.Pay(price, StatisticTag.RECIPE_SPEEDUP, () =>
+        {
+            wharf.SpeedUp();
+            Refresh();
+        }, null, gameObject);
     }
 }

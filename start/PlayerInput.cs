@@ -37,9 +37,15 @@ namespace Start
         /// <summary> A press of the button that the path or its label names </summary>
         public static void Click(string _path)
         {
-            var button = ScreenText.Buttons().FirstOrDefault(_b => ScreenText.PathOf(_b.transform).EndsWith(_path, StringComparison.OrdinalIgnoreCase))
+            var button = ScreenText.Buttons().FirstOrDefault(_b => ("/" + ScreenText.PathOf(_b.transform)).EndsWith("/" + _path, StringComparison.OrdinalIgnoreCase))
                          ?? ScreenText.Buttons().FirstOrDefault(_b => string.Equals(ScreenText.LabelOf(_b), _path, StringComparison.OrdinalIgnoreCase))
                          ?? throw new ArgumentException("no button " + _path);
+            // The finger goes down and up on the button, then the button takes the click, as in Unity
+            var data = new PointerEventData(null) {pointerPress = button.gameObject, hovered = {button.gameObject}};
+            foreach (var handler in button.GetComponents<IPointerDownHandler>())
+                handler.OnPointerDown(data);
+            foreach (var handler in button.GetComponents<IPointerUpHandler>())
+                handler.OnPointerUp(data);
             button.onClick.Invoke();
         }
 

@@ -55,7 +55,7 @@ namespace Start
                     PlayerInput.Drag(_arg);
                     break;
                 case "wait":
-                    EngineHost.Run(float.Parse(_arg, System.Globalization.CultureInfo.InvariantCulture));
+                    Mimenia.SDK.BannerRouter.PromoScene.Wait(float.Parse(_arg, System.Globalization.CultureInfo.InvariantCulture));
                     break;
                 case "show":
                     Console.Write(ScreenText.Show());

@@ -28,6 +28,7 @@ namespace Start
             var scene = Content.Read("scene");
 
             new GameObject("Camera").AddComponent<GameCamera>();
+            new GameObject("SceneAddLoader").AddComponent<SceneAddLoader>();
 
             var gui = new GameObject("GUI");
             gui.SetActive(false);
@@ -90,6 +91,9 @@ namespace Start
                 var data = (EntityData) entity;
                 shop.onClick.AddListener(() => ShopWindow.Show(data));
             }
+            // The HUD's buttons are images that scale when pressed
+            foreach (var button in Hud.GetComponentsInChildren<UnityEngine.UI.Button>(true))
+                button.gameObject.AddComponent<UnityEngine.UI.Image>().gameObject.AddComponent<EnhancedButton>();
         }
 
         /// <summary> The dialog's prefabs: a part for each kind of its data </summary>

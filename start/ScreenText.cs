@@ -33,7 +33,7 @@ namespace Start
                         text.AppendLine("  " + label.text);
                 }
                 foreach (var button in panel.GetComponentsInChildren<Button>())
-                    text.AppendLine("  <" + LabelOf(button) + "> " + PathOf(button.transform));
+                    text.AppendLine("  <" + LabelOf(button) + "> " + PathOf(button.transform) + (button.transform.localScale != Vector3.one ? " scale " + button.transform.localScale : string.Empty));
             }
             // The map: each object with its animation
             foreach (var view in Object.FindObjectsOfType<Mimenia.SDK.Entities.EntityView>())

@@ -87,8 +87,9 @@ namespace UnityEngine
         public void Play(string stateName) => m_State = new AnimatorStateInfo { m_Name = stateName, m_Hash = StringToHash(stateName) };
         public void Play(int stateNameHash)
         {
-            lock (s_Names) s_Names.TryGetValue(stateNameHash, out var name);
-            m_State = new AnimatorStateInfo { m_Name = name, m_Hash = stateNameHash };
+            string stateName;
+            lock (s_Names) s_Names.TryGetValue(stateNameHash, out stateName);
+            m_State = new AnimatorStateInfo { m_Name = stateName, m_Hash = stateNameHash };
         }
         public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_State;

@@ -106,6 +106,14 @@ namespace UnityEngine
         // LateUpdate, then the destroys that are due.
         public static void Step()
         {
+            // On Unity's main thread the game's tasks go to the default scheduler, also when a host (such as a
+            // test runner) runs the frames from a task of its own scheduler.
+            if (System.Threading.Tasks.TaskScheduler.Current != System.Threading.Tasks.TaskScheduler.Default)
+            {
+                System.Threading.Tasks.Task.Factory.StartNew(Step, System.Threading.CancellationToken.None,
+                    System.Threading.Tasks.TaskCreationOptions.None, System.Threading.Tasks.TaskScheduler.Default).Wait();
+                return;
+            }
             if (!s_RuntimeInitDone) RunRuntimeInitializers();
             Engine.DestroyDue(); // destroys asked for between frames belong to the frame that just ended
             MainThreadContext.Install();

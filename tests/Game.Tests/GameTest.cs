@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
+using Mimenia.SDK.GUI;
 using Mimenia.SDK.Networking;
 using Mimenia.SDK;
 using Mimenia.SDK.Tools;
@@ -35,6 +36,25 @@ namespace Game.Tests
             Firebase.Functions.FirebaseFunctions.ReceiptsValid = false;
             Mimenia.SDK.IAP.SpecialOffers.Offer = null;
             Mimenia.SDK.IAP.SpecialOffers.Timeout = -1;
+            Mimenia.SDK.SocialPlatforms.SocialManager.player = null;
+            Facebook.Unity.FB.LogOut();
+            // The subscription buildings of the runs before
+            typeof(VIP).GetField(nameof(VIP.OnVIPBoosterActiveChanged), flags).SetValue(null, null);
+            Array.Clear((Array) typeof(VIP).GetField("boosterLevels", flags).GetValue(null));
+            Array.Clear((Array) typeof(VIP).GetField("boosterTimers", flags).GetValue(null));
+            // The windows of the runs before
+            foreach (var name in new[] {"OnRecipeDragStart", "OnRecipeeDragEnd"})
+                typeof(UIEventManager).GetField(name, flags).SetValue(null, null);
+        }
+
+        /// <summary> Runs frames until the condition holds (at most five seconds), for answers that come from other threads </summary>
+        protected static void WaitFor(Func<bool> _condition)
+        {
+            for (int i = 0; i < 5000 && !_condition(); i++)
+            {
+                System.Threading.Thread.Sleep(1);
+                EngineHost.Step();
+            }
         }
 
         /// <summary> Starts the game as the start program does </summary>

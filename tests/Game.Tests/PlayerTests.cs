@@ -2,6 +2,7 @@ using System;
 using Firebase.Functions;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
+using Mimenia.SDK.SocialPlatforms;
 using Mimenia.SDK.Tools;
 using Start;
 using UnityEngine;
@@ -93,18 +94,8 @@ namespace Game.Tests
         public void PurchasesAreValidatedAndSaved()
         {
             var player = StartGame();
-            // As in the game, the check continues on the default task scheduler, not on the test runner's.
-            System.Threading.Tasks.Task.Run(() =>
-            {
-                EngineHost.Step();
-                player.LifeTimeValue.RegisterPurchase(new PlayerValue.PurchaseData("receipt", "t1", "pack", "USD", 1.99f));
-            }).Wait();
-            // The answer comes back on a later frame.
-            for (int i = 0; i < 100 && !player.LifeTimeValue.isCheating; i++)
-            {
-                System.Threading.Thread.Sleep(1);
-                EngineHost.Step();
-            }
+            player.LifeTimeValue.RegisterPurchase(new PlayerValue.PurchaseData("receipt", "t1", "pack", "USD", 1.99f));
+            WaitFor(() => player.LifeTimeValue.isCheating);
             Assert.True(player.LifeTimeValue.isCheating);
 
             player = Restart();
@@ -112,6 +103,26 @@ namespace Game.Tests
             Assert.Equal(1, player.LifeTimeValue.GetBuyCount("pack"));
             Assert.True(player.LifeTimeValue.isCheating);
             Assert.False(player.LifeTimeValue.isPaying);
+        }
+
+        [Fact]
+        public void CloudProfileIsUploadedAndLoadedBack()
+        {
+            var player = StartGame();
+            SocialManager.FacebookLogin(null);
+            player.level = 3;
+            // The first load after the login uploads the profile.
+            player = Restart();
+            Player.CloudInfo info = null;
+            player.CheckUploadedProfile(_info => info = _info);
+            EngineHost.Run(0.5f);
+            Assert.Equal(3, info.Level);
+
+            player.level = 1;
+            player.Load(SocialManager.id);
+            EngineHost.Run(1f);
+            Assert.True(player.Loaded);
+            Assert.Equal(3, player.level);
         }
 
         [Fact]

@@ -51,6 +51,8 @@ namespace Mimenia.SDK.BannerRouter
         private static bool gotLoadedBanners;
         private static bool gotLoadedIcons;
         private static string config;
+        /// <summary> The table being read off the game's thread (it takes real time) </summary>
+        internal static System.Threading.Tasks.Task parsing;
         
         private static Dictionary<string, FileParam> fileParamKeys;
         private static Dictionary<FileParam, string> tempFileData;
@@ -182,7 +184,7 @@ namespace Mimenia.SDK.BannerRouter
             yield return StartCoroutine(DownloadConfigFile());
             files.Actualize(false);
 
-            var task = System.Threading.Tasks.Task.Run(ParseConfig);
+            var task = parsing = System.Threading.Tasks.Task.Run(ParseConfig);
             while (!task.IsCompleted) { yield return null; }
             yield return null;
 

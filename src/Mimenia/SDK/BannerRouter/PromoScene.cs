@@ -28,6 +28,8 @@ namespace Mimenia.SDK.BannerRouter
 
             var icon = new GameObject("BannerRouterButton");
             icon.transform.SetParent(_hud, false);
+            // The icon scales in and out as a whole: its tween is on the icon itself.
+            icon.AddComponent<TweenScale>();
             icon.AddComponent<BannerRouterButton>();
 
             var friends = GUIManager.Instance.GetWindow<UISuperFriendly>();
@@ -57,6 +59,20 @@ namespace Mimenia.SDK.BannerRouter
             typeof(UISuperFriendly).GetField("buttons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(friends, buttons);
 
             return router;
+        }
+
+        /// <summary>
+        /// The host's wait: runs frames for _seconds. The promo table is read off the game's thread
+        /// in real time, so a frame first waits (a few seconds at most) for a reading under way.
+        /// </summary>
+        public static void Wait(float _seconds)
+        {
+            int frames = (int) Math.Ceiling(_seconds / EngineHost.FrameSeconds - 1e-4);
+            for (int i = 0; i < frames; i++)
+            {
+                BannerRouter.parsing?.Wait(5000);
+                EngineHost.Step();
+            }
         }
 
         private static Item[] ReadItems(JsonArray _list)

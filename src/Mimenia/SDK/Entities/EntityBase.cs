@@ -214,7 +214,7 @@ namespace Mimenia.SDK.Entities
                 {"p", ContentFields.Array3(ViewObjectPosition)}
             };
             if (state != EntityState.NONE)
-                json["s"] = (int) state;
+                json["st"] = (int) state;
             var jobs = GetData<ComponentJobQueueData>();
             if (jobs != null)
                 json["j"] = jobs.Serialize();
@@ -227,7 +227,7 @@ namespace Mimenia.SDK.Entities
             if (_data == null)
                 return;
             ViewObjectPosition = ContentFields.Vector(_data.Get<JsonArray>("p"), ViewObjectPosition);
-            state = (EntityState) _data.Get("s", 0);
+            state = (EntityState) _data.Get("st", 0);
             var jobs = GetData<ComponentJobQueueData>();
             if (jobs != null && _data.ContainsKey("j"))
                 jobs.Deserialize(_data.Get<JsonObject>("j"));

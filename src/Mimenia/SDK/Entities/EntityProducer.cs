@@ -81,10 +81,16 @@ namespace Mimenia.SDK.Entities
             return _item != null && StartJob(jobs.Settings.GetRecipe(_item.id));
         }
 
-        /// <summary> Takes the recipe's components and queues its job </summary>
+        /// <summary> Takes the recipe's components and queues its job; when only components are short, the payment dialog offers them </summary>
         public virtual bool StartJob(ItemCraftData _recipe)
         {
-            if (!CanStart(_recipe) || !RemoveComponents(_recipe))
+            if (!CanStart(_recipe))
+            {
+                if (_recipe != null && Player.level >= _recipe.Level && IsIdle() && !DropIsFull())
+                    Payment.Pay(_recipe.Components, StatisticTag.START_PRODUCE, () => jobs.AddJob(_recipe), null, ViewGameObject);
+                return false;
+            }
+            if (!RemoveComponents(_recipe))
                 return false;
             jobs.AddJob(_recipe);
             return true;

@@ -82,7 +82,11 @@ namespace Mimenia.SDK.GUI
             if (window == null)
                 return null;
             window.Sender = _sender;
-            window.Open();
+            // A map object opens the window for itself (UIDailyBonus takes its rewards from it).
+            if (_sender is Entities.EntityBase entity)
+                window.Open(entity);
+            else
+                window.Open();
             return window;
         }
     }

@@ -259,6 +259,7 @@ namespace Mimenia.SDK.Networking
                 }
 
                 Files.RemoveAt(i);
+                changed = true;
                 file.Dispose();
             }
 

@@ -1,0 +1,145 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Mimenia.SDK.GUI;
+using Start;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class LanguageUiTests : GameTest
+    {
+        [Fact]
+        public void LanguageWindowListsTheLanguagesAndSwitchesTextsAndFonts()
+        {
+            StartGame();
+            var select = Scene.Gui.GetWindow<UILanguageSelect>();
+            // The list's prefab text uses the game's main font, as the asset does
+            var prefab = (GameObject) typeof(GUIList).GetField("Prefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(select.Options);
+            var main = LanguageFontSwapperSettings.GetInfo(LanguageCode.ru).Swaps[0].Source;
+            prefab.AddComponent<UILanguageSelectButton>().Text.font = main;
+            PlayerInput.Click("SettingsButton");
+            PlayerInput.Click("UISettingsInterface/LanguageButton");
+
+            var buttons = select.Options.GetComponentsInChildren<UILanguageSelectButton>().Where(_b => _b.gameObject != prefab).ToArray();
+            Assert.Equal(new[] {"English", "Русский"}, buttons.Select(_b => _b.Text.text));
+            Assert.Equal("Main_Cyrillic", buttons[1].Text.font.name);
+            Assert.Same(main, buttons[0].Text.font);
+            PlayerInput.Click("Русский");
+
+            Assert.Equal(LanguageCode.ru, Language.CurrentLanguage);
+            Assert.Equal("Настройки", Scene.Gui.GetWindow<UISettingsInterface>().Title.text);
+            Assert.Equal("Русский", Scene.Gui.GetWindow<UISettingsInterface>().LanguageButton.Text.text);
+        }
+
+        [Fact]
+        public void LocalizationTableGetsWhatWasSet()
+        {
+            var table = ScriptableObject.CreateInstance<LocalizationTable>();
+            var texts = new Dictionary<string, string> {{"b", "B"}, {"a", "A"}, {"B", "b"}};
+            table.Set(texts);
+            Assert.Equal(texts, table.Get());
+            table.Set(null);
+            Assert.Empty(table.Get());
+        }
+
+        [Fact]
+        public void TapOnABubblePassesToItsObject()
+        {
+            StartGame();
+            PlayerInput.Tap("coin_bubble");
+            Assert.True(Scene.Gui.GetWindow<UIDailyBonus>().IsOpened);
+        }
+
+        [Fact]
+        public void BubblesScaleWithTheZoom()
+        {
+            StartGame();
+            var group = Object.FindObjectsOfType<BubbleGroup>().First(_g => _g.name == "coin").transform;
+            GameCamera.instance.zoom = 0.5f;
+            EngineHost.Step();
+            Assert.Equal(new Vector3(1.5f, 1.5f, 1.5f), group.localScale);
+            // A mirrored object mirrors its bubble without resizing it
+            group.parent.localScale = new Vector3(-2f, 1f, 1f);
+            EngineHost.Step();
+            Assert.Equal(new Vector3(-1.5f, 1.5f, 1.5f), group.localScale);
+        }
+
+        [Fact]
+        public void PressedButtonScales()
+        {
+            StartGame();
+            var button = Scene.Hud.Find("SettingsButton");
+            PlayerInput.Click("SettingsButton");
+            EngineHost.Run(0.5f);
+            Assert.Equal(new Vector3(1.1f, 1.1f, 1.1f), button.localScale);
+        }
+
+        [Fact]
+        public void PooledPropRunsItsDespawnHandlerOnceAndGoesBack()
+        {
+            var prefab = new GameObject("prop");
+            prefab.SetActive(false);
+            prefab.AddComponent<SpawnableProp>();
+            var pool = PoolManager.Pools["props"];
+            pool.CreatePrefabPool(new PrefabPool(prefab.transform));
+            var prop = pool.Spawn("prop").GetComponent<SpawnableProp>();
+            int calls = 0;
+            prop.onDespawn = () => calls++;
+            prop.Despawn();
+            Assert.False(prop.gameObject.activeSelf);
+            Assert.Same(prop, pool.Spawn("prop").GetComponent<SpawnableProp>());
+            prop.Despawn();
+            Assert.Equal(1, calls);
+        }
+
+        [Fact]
+        public void AdditiveSceneLoadsAfterItsWait()
+        {
+            var log = new System.IO.StringWriter();
+            var console = System.Console.Out;
+            System.Console.SetOut(log);
+            try
+            {
+                StartGame();
+                Assert.DoesNotContain("Scene loaded", log.ToString());
+                EngineHost.Run(1f);
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.Contains("Scene loaded: main_additive (Additive)", log.ToString());
+        }
+
+        [Fact]
+        public void PlatformFilterRemovesObjectsOfOtherPlatforms()
+        {
+            StartGame();
+            var field = typeof(Plugin).GetField("platforms", BindingFlags.Instance | BindingFlags.NonPublic);
+            var other = new GameObject("other");
+            other.SetActive(false);
+            field.SetValue(other.AddComponent<Plugin>(), Mimenia.SDK.Config.PlatformTypes.iOS);
+            var ours = new GameObject("ours");
+            ours.SetActive(false);
+            field.SetValue(ours.AddComponent<Plugin>(), Mimenia.SDK.Config.PlatformTypes.Android | Mimenia.SDK.Config.PlatformTypes.iOS);
+            other.SetActive(true);
+            ours.SetActive(true);
+            EngineHost.Step();
+            Assert.True(other == null);
+            Assert.False(ours == null);
+        }
+
+        [Fact]
+        public void SampleWindowOpensAndCloses()
+        {
+            StartGame();
+            var window = Scene.Gui.OpenWindow<SampleWindow>();
+            Assert.True(window.IsOpened);
+            PlayerInput.Click("SampleWindow/closeButton");
+            Assert.False(window.IsOpened);
+        }
+    }
+}
