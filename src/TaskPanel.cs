@@ -35,11 +35,11 @@ public class TaskPanel : MonoBehaviour
             return;
         var lines = new List<string>();
         foreach (var job in jobs.GetJobs())
-            lines.Add(job.AsItem.name + (job.IsStarted ? " " + Clocks.SecToTime(job.Timer) : " waits"));
+            lines.Add(job.AsItem.name + (job.IsStarted ? " " + Clocks.SecToTime(job.Timer) : " " + Language.Get("task_waits")));
         for (int free = jobs.GetQueueSlots() + 1 - jobs.GetJobs().Count; free > 0; free--)
-            lines.Add("free slot");
+            lines.Add(Language.Get("task_free"));
         foreach (var drop in jobs.GetDrop())
-            lines.Add(drop.AsItem.name + " x" + drop.Count + " ready");
+            lines.Add(Language.Get("task_ready", drop.AsItem.name, drop.Count.ToString()));
         tasks.text = string.Join("\n", lines);
     }
 }

@@ -50,14 +50,14 @@ public class UIFestival : WindowBase
         var player = Player.Current;
         int wait = Mathf.Max(0, (int) (Festival.NextAvailable - Clocks.DateTimeNow).TotalSeconds);
         info.text = Festival.IsAvailable
-            ? (Festival.IsPendingReward ? "Coins to collect at the festival: " + Festival.RewardCount : "The market is open")
-            : "Selling for " + Festival.RewardCount + " coins, ready in " + Clocks.SecToTime(wait);
+            ? (Festival.IsPendingReward ? Language.Get("festival_reward", Festival.RewardCount.ToString()) : Language.Get("festival_open"))
+            : Language.Get("festival_selling", Festival.RewardCount.ToString(), Clocks.SecToTime(wait));
 
         goods.Clear();
         for (int i = 0; i < Festival.Items.Count; i++)
         {
             var item = Festival.Items[i];
-            goods.GetItem<UITradeRow>().Init((i + 1).ToString(), item.Data.name + " x" + item.Count + (item.IsBought ? " (sold)" : " for " + Festival.GetBuyPrice(item).Count + " coins"),
+            goods.GetItem<UITradeRow>().Init((i + 1).ToString(), item.IsBought ? Language.Get("festival_sold", item.Data.name, item.Count.ToString()) : Language.Get("festival_buy", item.Data.name, item.Count.ToString(), Festival.GetBuyPrice(item).Count.ToString()),
                 item.IsBought ? (Action) null : () => Act(() => Festival.Buy(item)));
         }
 
@@ -69,7 +69,7 @@ public class UIFestival : WindowBase
                 continue;
             var entry = new Item(data, count);
             bool canLoad = loaded.Count < Festival.MaxBuyItemsCount && !loaded.Exists(_i => _i.id == data.id);
-            storage.GetItem<UITradeRow>().Init(data.name, data.name + " x" + count + " sells for " + Festival.GetSellPrice(entry).Count + " coins",
+            storage.GetItem<UITradeRow>().Init(data.name, Language.Get("festival_sell", data.name, count.ToString(), Festival.GetSellPrice(entry).Count.ToString()),
                 canLoad ? () => Act(() => loaded.Add(entry)) : (Action) null);
         }
 
@@ -80,7 +80,7 @@ public class UIFestival : WindowBase
             price += (int) Festival.GetSellPrice(item).Count;
             names.Add(item.Data.name + " x" + item.Count);
         }
-        load.text = loaded.Count > 0 ? "To sell: " + string.Join(", ", names) + " for " + price + " coins in " + Clocks.SecToTime(Festival.GetWaitTime(loaded)) : string.Empty;
+        load.text = loaded.Count > 0 ? Language.Get("festival_load", string.Join(", ", names), price.ToString(), Clocks.SecToTime(Festival.GetWaitTime(loaded))) : string.Empty;
         sell.gameObject.SetActive(loaded.Count > 0 && Festival.IsAvailable);
     }
 

@@ -50,8 +50,8 @@ public class UIWharf : WindowBase
     private void Refresh()
     {
         bool away = !wharf.IsTask && wharf.SecondsTillArrival > 0;
-        info.text = wharf.IsTask ? "The ship is in, it sails in " + Clocks.SecToTime(wharf.SecondsTillArrival)
-            : away ? "The ship is back in " + Clocks.SecToTime(wharf.SecondsTillArrival) : "The ship is coming in";
+        info.text = wharf.IsTask ? Language.Get("wharf_in", Clocks.SecToTime(wharf.SecondsTillArrival))
+            : away ? Language.Get("wharf_away", Clocks.SecToTime(wharf.SecondsTillArrival)) : Language.Get("wharf_coming");
         speedUp.gameObject.SetActive(away);
 
         orders.Clear();
@@ -64,7 +64,7 @@ public class UIWharf : WindowBase
             var rewards = new List<string>();
             foreach (var item in request.Quest.Rewards)
                 rewards.Add(request.Quest.IsHidden(item) ? "?" : item.Data.name + " x" + item.Count);
-            string text = string.Join(", ", asked) + " -> " + string.Join(", ", rewards) + (request.IsComplete ? " (done)" : string.Empty);
+            string text = string.Join(", ", asked) + " -> " + string.Join(", ", rewards) + (request.IsComplete ? Language.Get("order_done") : string.Empty);
             orders.GetItem<UITradeRow>().Init("order" + (i + 1), text, request.IsComplete ? (System.Action) null : () =>
             {
                 wharf.Fill(request);

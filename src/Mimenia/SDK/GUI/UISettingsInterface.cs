@@ -14,10 +14,12 @@ namespace Mimenia.SDK.GUI
 
         public Text Title;
         public UILanguageSelectButton LanguageButton;
+        public Button CloseButton;
 
         protected override void Awake()
         {
             base.Awake();
+            CloseButton.onClick.AddListener(Close);
             LanguageButton.ShowAsCurrentLanguage = true;
             LanguageButton.Button.onClick.AddListener(() => { GUIManager.Instance.OpenWindow<UILanguageSelect>(); });
         }
