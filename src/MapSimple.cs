@@ -95,12 +95,6 @@ public class MapSimple
         }
     }
 
-    /// <summary> The index of the area of the cell under the point, -1 for none </summary>
-    public int AreaGet(Vector3 _position)
-    {
-        return areas[graph.GetNearest(_position).node.NodeIndex];
-    }
-
     /// <summary> Puts the object onto the cells under its footprint at _position (moving it if it stood elsewhere) </summary>
     public void ObjectPut(IMapObject _object, Vector3 _position)
     {

@@ -31,7 +31,7 @@ public class ShopWindow : WindowBase, IBeginDragHandler, IDragHandler, IEndDragH
         window.entity = _entity;
         var pack = _entity.GetPack(Player.Current);
         window.buyButton.gameObject.SetActive(!typeof(EntityRoadBuilder).IsAssignableFrom(_entity.Behaviour));
-        window.offer.text = pack != null ? _entity.name + ": " + pack.price + " " + pack.itemType.name : _entity.name + ": level " + _entity.Level;
+        window.offer.text = pack != null ? _entity.name + ": " + pack.price + " " + pack.itemType.name : _entity.name + ": " + Language.Get("level_num", _entity.Level.ToString());
         window.Open();
     }
 

@@ -25,6 +25,8 @@ namespace Start
             EngineHost.AutoWire = true;
             Servers.ProfileServer.Register();
             Servers.PromoServer.Register();
+            // The sample device: the promo games that it installs when their store page opens
+            NativeDevice.InstallOnOpen.UnionWith(new[] {"com.mimenia.fishing", "com.mimenia.zoo"});
             var scene = Content.Read("scene");
 
             new GameObject("Camera").AddComponent<GameCamera>();

@@ -33,7 +33,7 @@ namespace Game.Tests
             typeof(UISuperFriendly).GetField("questStage", flags).SetValue(null, 0f);
             Facebook.Unity.FB.LogOut();
             SocialManager.player = null;
-            NativeTools.InstalledApps.Clear();
+            NativeDevice.InstalledApps.Clear();
             Servers.PromoServer.Table = null;
         }
 
@@ -58,7 +58,7 @@ namespace Game.Tests
             var icon = Scene.Hud.Find("BannerRouterButton").gameObject;
             Assert.True(icon.activeInHierarchy);
             string bundle = ((LoadedFile) typeof(BannerButton).GetField("myFile", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(icon.GetComponent<BannerRouterButton>())).GetValue(FileParam.BUNDLE);
-            NativeTools.InstalledApps.Add(bundle);
+            NativeDevice.InstalledApps.Add(bundle);
             int gems = Gems;
 
             PlayerInput.Tap("BannerRouterButton");
@@ -107,7 +107,7 @@ namespace Game.Tests
             StartAtPromoLevel();
             // The other pictures follow the first ones.
             PromoScene.Wait(15f);
-            NativeTools.InstalledApps.Add("com.mimenia.fishing");
+            NativeDevice.InstalledApps.Add("com.mimenia.fishing");
             BannerRouter.ClickBanner(BannerRouter.FindBanner("0d06e23e6cb886a702f3ad9ef2e1778c"));
             PromoScene.Wait(1f);
             Assert.True(BannerRouter.IsRewardRecieved("com.mimenia.fishing"));

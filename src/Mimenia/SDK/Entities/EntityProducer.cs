@@ -182,6 +182,5 @@ namespace Mimenia.SDK.Entities
     public class EntityView : MonoBehaviour
     {
         public EntityBase Entity;
-        public Transform Transform => transform;
     }
 }

@@ -14,8 +14,6 @@ public class GUIList : MonoBehaviour
     private readonly List<GameObject> items = new List<GameObject>();
     private int used;
 
-    public int Count => used;
-
     /// <summary> Hides every item; _reserve items are made ready for the next fill </summary>
     public void Clear(int _reserve = 0)
     {

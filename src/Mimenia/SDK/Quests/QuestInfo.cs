@@ -33,9 +33,6 @@ namespace Mimenia.SDK.Quests
         public readonly List<int> HiddenRewards = new List<int>();
         public QuestState state = QuestState.Active;
 
-        /// <summary> The order can be filled now: the player has its goods </summary>
-        public bool ready => state == QuestState.Active && Player.Items.CanRemoveItems(Items);
-
         public QuestInfo(Player _player, TaskData _task)
         {
             Player = _player;

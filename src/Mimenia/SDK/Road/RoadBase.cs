@@ -13,8 +13,6 @@ namespace Mimenia.SDK.Road
         {
             Node = _node;
         }
-
-        public Vector3 PointToWorld3D => (Vector3) Node.position;
     }
 
     /// <summary>

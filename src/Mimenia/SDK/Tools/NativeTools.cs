@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,14 +8,6 @@ namespace Mimenia.SDK.Tools
     {
         public static string IMEI => SystemInfo.deviceUniqueIdentifier;
 
-        /// <summary>
-        /// The device stand-in: the games installed on it. A test may fill it; the games that the
-        /// sample data (Content/device.json, "installOnOpen") names are installed when their store
-        /// page is opened.
-        /// </summary>
-        public static readonly HashSet<string> InstalledApps = new HashSet<string>();
-
-        private static HashSet<string> installOnOpen;
         /// <summary> The device's package list, read once for a round of checks </summary>
         private static HashSet<string> packages;
 
@@ -24,7 +15,7 @@ namespace Mimenia.SDK.Tools
         public static bool CheckPackageAppIsPresent(string _package, bool _finalize = true)
         {
             if (packages == null)
-                packages = new HashSet<string>(InstalledApps);
+                packages = new HashSet<string>(NativeDevice.InstalledApps);
             bool result = packages.Contains(_package);
             if (_finalize)
                 CheckPackageAppIsPresentFinalize();
@@ -37,24 +28,10 @@ namespace Mimenia.SDK.Tools
             packages = null;
         }
 
-        /// <summary>
-        /// Opens the link outside the game; the app goes to the background and comes back. On the
-        /// stand-in device, the store page of a game that the sample data names installs it.
-        /// </summary>
+        /// <summary> Opens the link outside the game; the app goes to the background and comes back </summary>
         public static void OpenURL(string _url)
         {
-            Application.OpenURL(_url);
-            if (installOnOpen == null)
-            {
-                installOnOpen = new HashSet<string>();
-                foreach (var package in Content.Read("device")?.Get<JsonArray>("installOnOpen", null) ?? new JsonArray())
-                    installOnOpen.Add(package as string);
-            }
-            int idAt = _url == null ? -1 : _url.IndexOf("id=", StringComparison.Ordinal);
-            if (idAt >= 0 && installOnOpen.Contains(_url.Substring(idAt + 3)))
-                InstalledApps.Add(_url.Substring(idAt + 3));
-            EngineHost.SendApplicationPause(true);
-            EngineHost.SendApplicationPause(false);
+            NativeDevice.OpenURL(_url);
         }
 
         /// <summary> An app link opens the game when it is installed, else its store page; the device opens it as a URL </summary>
