@@ -68,6 +68,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BoundedBubbleOfAnObjectOffScreenStaysOnScreen()
+        {
+            StartGame();
+            var owner = new GameObject("far");
+            owner.transform.position = new Vector3(5000f, -300f, 0f);
+            var bubble = new GameObject("bubble");
+            bubble.transform.SetParent(owner.transform, false);
+            bubble.AddComponent<BubbleBounded>();
+            EngineHost.Step();
+            Assert.InRange(bubble.transform.position.x, 0f, Screen.width);
+            Assert.InRange(bubble.transform.position.y, 0f, Screen.height);
+        }
+
+        [Fact]
         public void PressedButtonScales()
         {
             StartGame();

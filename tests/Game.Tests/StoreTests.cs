@@ -71,6 +71,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ForcedHiddenDailyBuildingLeavesTheMapAndStaysHidden()
+        {
+            var player = StartGame();
+            var daily = player.Entities.GetEntity<EntityDaily>();
+            daily.IsForcedHidden = true;
+            Assert.Null(daily.ViewGameObject);
+
+            player = Restart();
+
+            daily = player.Entities.GetEntity<EntityDaily>();
+            Assert.True(daily.IsForcedHidden);
+            Assert.Null(daily.ViewGameObject);
+            daily.IsForcedHidden = false;
+            Assert.NotNull(daily.ViewGameObject);
+        }
+
+        [Fact]
         public void SubscriptionBelowItsLevelShowsTheLevelHint()
         {
             StartGame();
