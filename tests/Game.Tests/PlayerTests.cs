@@ -91,15 +91,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PurchasesAreValidatedAndSaved()
+        public void PurchasesAndGemsSpentAreValidatedCountedAndSaved()
         {
             var player = StartGame();
             player.LifeTimeValue.RegisterPurchase(new PlayerValue.PurchaseData("receipt", "t1", "pack", "USD", 1.99f));
             WaitFor(() => player.LifeTimeValue.isCheating);
             Assert.True(player.LifeTimeValue.isCheating);
+            player.Items.RemoveItem(ItemDatabase.instance.bankCurrencyId, 3, null, Mimenia.SDK.Plugins.StatisticTag.None);
 
             player = Restart();
 
+            Assert.Equal(3, player.LifeTimeValue.Serialize().Get("gem", 0));
             Assert.Equal(1, player.LifeTimeValue.GetBuyCount("pack"));
             Assert.True(player.LifeTimeValue.isCheating);
             Assert.False(player.LifeTimeValue.isPaying);
