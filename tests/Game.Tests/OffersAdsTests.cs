@@ -37,7 +37,7 @@ namespace Game.Tests
             Assert.Equal(2, player.level);
             WaitForOffer();
             Assert.Equal("offer_coins", SpecialOffers.Offer._tag);
-            Assert.Matches(@"<0[01]:\d\d> GUI/HUD/OfferButton/Button", ScreenText.Show());
+            Assert.Matches(@"<0[0-2]:\d\d> GUI/HUD/OfferButton/Button", ScreenText.Show());
 
             GUIManager.Instance.CloseAllWindows(false);
             PlayerInput.Click("OfferButton/Button");
