@@ -88,6 +88,18 @@ namespace Game.Tests
             Assert.False(player.IsDateChangedNow);
             player.LastSaveUpdated = dayStart.AddMinutes(-1);
             Assert.True(player.IsDateChangedNow);
+
+            // A save from the game day before is daily; one from three days before is not.
+            foreach (var (daysBack, daily) in new[] {(1, true), (3, false)})
+            {
+                Quit();
+                var slot = JsonObject.FromJson(PlayerPrefs.GetString("data_0"));
+                slot["last"] = Clocks.DateTimeNow.AddDays(-daysBack).ToBinary().ToString();
+                PlayerPrefs.SetString("data_0", slot.ToJson());
+                player = StartGame();
+                Assert.True(player.IsDateChanged);
+                Assert.Equal(daily, player.IsDaily);
+            }
         }
 
         [Fact]
