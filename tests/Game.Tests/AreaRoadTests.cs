@@ -161,16 +161,15 @@ namespace Game.Tests
         public void TappedFencePieceBecomesTheDoor()
         {
             StartGame();
-            var fence = HouseFenceBuilder.Instance.Fences[0];
+            string fence = HouseFenceBuilder.Instance.Fences[0].FenceID.ToString();
 
             PlayerInput.Tap("Fence1.3");
-            Assert.Same(fence.FenceTiles[3], HouseFenceBuilder.Instance.GetDoor(fence));
+            Assert.Equal(3, HouseFenceBuilder.Instance.Serialize().Get(fence, -1));
             PlayerInput.Tap("Fence1.5");
-            Assert.Same(fence.FenceTiles[5], HouseFenceBuilder.Instance.GetDoor(fence));
+            Assert.Equal(5, HouseFenceBuilder.Instance.Serialize().Get(fence, -1));
 
             Restart();
-            fence = HouseFenceBuilder.Instance.Fences[0];
-            Assert.Same(fence.FenceTiles[5], HouseFenceBuilder.Instance.GetDoor(fence));
+            Assert.Equal(5, HouseFenceBuilder.Instance.Serialize().Get(fence, -1));
         }
     }
 }

@@ -129,13 +129,6 @@ namespace Mimenia.SDK.Fences
             Debug.Log("Fence " + fence.FenceID + ": door at piece " + doors[fence.FenceID]);
         }
 
-        /// <summary> The fence's door piece, or null </summary>
-        public FenceTile GetDoor(HouseFence _fence)
-        {
-            int door = doors.GetOrDefault(_fence.FenceID, -1);
-            return door >= 0 && door < _fence.FenceTiles.Count ? _fence.FenceTiles[door] : null;
-        }
-
         public override JsonObject Serialize()
         {
             var json = new JsonObject();
