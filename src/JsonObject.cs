@@ -57,25 +57,6 @@ public class JsonArray : List<object>
 
 internal static class JsonValue
 {
-    public static T Convert<T>(object _value, T _default)
-    {
-        if (_value is T direct)
-            return direct;
-        try
-        {
-            Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            if (type.IsEnum)
-                return (T) Enum.ToObject(type, System.Convert.ToInt64(_value, CultureInfo.InvariantCulture));
-            if (type == typeof(string))
-                return (T) (object) System.Convert.ToString(_value, CultureInfo.InvariantCulture);
-            return (T) System.Convert.ChangeType(_value, type, CultureInfo.InvariantCulture);
-        }
-        catch (Exception)
-        {
-            return _default;
-        }
-    }
-
     public static object Read(JsonElement _e)
     {
         switch (_e.ValueKind)
@@ -160,6 +141,6 @@ public static class JSONHelper
         object value;
         if (_data == null || !_data.TryGetValue(_key, out value) || value == null)
             return _default;
-        return JsonValue.Convert(value, _default);
+        return value.Cast(_default);
     }
 }

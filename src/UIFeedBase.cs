@@ -312,14 +312,7 @@ public abstract class UIFeedBase : WindowBase
             if (recipe == null)
                 continue;
             queued.Add(new KeyValuePair<ComponentJobQueueData, ItemCraftData>(jobs, recipe));
-            foreach (var component in recipe.Components)
-            {
-                var same = price.Find(_i => _i.id == component.id);
-                if (same != null)
-                    same.Count = (int)same.Count + (int)component.Count;
-                else
-                    price.Add(new Item(component));
-            }
+            PlayerItems.AddItemsToListWithoutDuplicates(recipe.Components, price);
         }
         if (queued.Count == 0)
             return;

@@ -46,7 +46,7 @@ namespace Mimenia.SDK.GUI
             Instance = this;
             if (canvas == null)
                 canvas = GetComponentInChildren<Canvas>(true);
-            // Windows in the scene register themselves; the closed ones wake up here.
+            // The windows of the scene, the closed (inactive) ones too, which wake up only when opened.
             IsInitializing = true;
             foreach (var window in GetComponentsInChildren<WindowBase>(true))
                 Register(window);
