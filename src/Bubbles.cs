@@ -11,9 +11,14 @@ public static class Bubbles
     /// <summary> Seconds a bubble takes to go when it is not hidden at once </summary>
     public const float HideTime = 0.25f;
 
-    /// <summary> Shows the node's bubble group of the name, set up by _setup (as made by BDrop) </summary>
+    /// <summary>
+    /// Shows the node's bubble group of the name, set up by _setup (as made by BDrop). Before the
+    /// object is on the map it has no node: nothing shows, its view shows the bubble when it comes.
+    /// </summary>
     public static BubbleGroup ShowCustom(Transform _node, string _name, Action<BubbleGroup> _setup)
     {
+        if (_node == null)
+            return null;
         Transform found = _node.Find(_name);
         BubbleGroup group = found != null ? found.GetComponent<BubbleGroup>() : Create(_node, _name);
         group.gameObject.SetActive(true);

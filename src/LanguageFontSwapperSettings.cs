@@ -22,17 +22,20 @@ public class LanguageFontSwapperSettings : ScriptableObject
         return Array.Find(Instance.infos, _info => _info.Code == _code);
     }
 
+    private static readonly Dictionary<string, Font> fonts = new Dictionary<string, Font>();
+
+    /// <summary> The game's font of the name, one asset for each name </summary>
+    public static Font GetFont(string _name)
+    {
+        Font found;
+        if (!fonts.TryGetValue(_name, out found))
+            fonts[_name] = found = new Font { name = _name };
+        return found;
+    }
+
     private static LanguageFontSwapperSettings Load()
     {
         var settings = CreateInstance<LanguageFontSwapperSettings>();
-        var fonts = new Dictionary<string, Font>();
-        Func<string, Font> font = _name =>
-        {
-            Font found;
-            if (!fonts.TryGetValue(_name, out found))
-                fonts[_name] = found = new Font { name = _name };
-            return found;
-        };
         var infos = new List<SwapInfo>();
         var content = (Content.Read("languages") ?? new JsonObject()).Get("fonts", new JsonObject());
         foreach (var pair in content)
@@ -42,8 +45,8 @@ public class LanguageFontSwapperSettings : ScriptableObject
             {
                 swaps.Add(new SwapTarget
                 {
-                    Source = font(swap.Get("source", string.Empty)),
-                    Target = font(swap.Get("target", string.Empty)),
+                    Source = GetFont(swap.Get("source", string.Empty)),
+                    Target = GetFont(swap.Get("target", string.Empty)),
                     fontResize = swap.Get("fontResize", 1f),
                     spacingResize = swap.Get("spacingResize", 1f)
                 });

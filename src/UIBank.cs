@@ -1,4 +1,3 @@
-using System.Text;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.IAP;
 using Mimenia.SDK.Items.Store;
@@ -10,18 +9,14 @@ using UnityEngine.UI;
 public class UIBank : WindowBase
 {
     [SerializeField] private Text title;
-    [SerializeField] private Text bundles;
-    [SerializeField] private Button buyButton;
+    [SerializeField] private GUIList bundles;
     [SerializeField] private Button closeButton;
 
     public BankPage Page { get; private set; }
-    /// <summary> Why the bank was opened </summary>
-    public StatisticTag Tag { get; private set; }
 
     protected override void Awake()
     {
         base.Awake();
-        buyButton.onClick.AddListener(Buy);
         closeButton.onClick.AddListener(Close);
     }
 
@@ -30,20 +25,12 @@ public class UIBank : WindowBase
     {
         var bank = GUIManager.Instance.GetWindow<UIBank>();
         bank.Page = new BankPage(_itemId);
-        bank.Tag = _tag;
         bank.Open();
 
         bank.title.text = bank.Page.Title;
-        var text = new StringBuilder();
+        bank.bundles.Clear();
+        // Each bundle of the page on its own line, bought through the store, which grants it when paid
         foreach (var good in bank.Page.Bundles)
-            text.AppendLine(good._tag + ": " + good.amount + " " + bank.Page.Title + " - " + good.price);
-        bank.bundles.text = text.ToString();
-        bank.buyButton.gameObject.SetActive(bank.Page.Bundles.Count > 0);
-    }
-
-    /// <summary> Buys the first bundle of the page; the store grants it when paid </summary>
-    private void Buy()
-    {
-        IAPWrapper.Purchase(Page.Bundles[0].ShopTag);
+            bank.bundles.GetItem<UITradeRow>().Init(good._tag, good._tag + ": " + good.amount + " " + bank.Page.Title + " - " + good.price, () => IAPWrapper.Purchase(good.ShopTag));
     }
 }

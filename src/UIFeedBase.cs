@@ -171,7 +171,7 @@ public abstract class UIFeedBase : WindowBase
                 if (info.HideHighLevelItems && recipe.Level > Player.Current.level)
                     continue;
                 var item = AddItem();
-                item.Init(recipe, target.EntityData.Category, info.ShowRecipeComponent, info.ShowRecipeComponent ? 0 : -1);
+                item.Init(recipe, target.EntityData.Category, true, info.ShowRecipeComponent ? 0 : -1);
                 item.Active &= info.RecipesActive;
                 item.name = item.RecipeItemShown.Data.name;
                 names.Add(item.name);
@@ -296,8 +296,7 @@ public abstract class UIFeedBase : WindowBase
         if (startQueue == null)
             startQueue = new List<EntityBase>();
         startQueue.Add(_entity);
-        if (_entity.BubbleNode != null)
-            Bubbles.ShowCustom(_entity.BubbleNode, "queue", Bubbles.BDrop(_icon));
+        Bubbles.ShowCustom(_entity.BubbleNode, "queue", Bubbles.BDrop(_icon));
     }
 
     /// <summary> Pays the recipe's components for all the queued targets at once, then starts their jobs </summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
+using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,6 +19,7 @@ public class UIFestival : WindowBase
     [SerializeField] private GUIList storage;
     [SerializeField] private Text load;
     [SerializeField] private Button sell;
+    [SerializeField] private Button speedUp;
     [SerializeField] private Button closeButton;
 
     private readonly List<Item> loaded = new List<Item>();
@@ -28,6 +30,7 @@ public class UIFestival : WindowBase
     {
         base.Awake();
         sell.onClick.AddListener(Sell);
+        speedUp.onClick.AddListener(SpeedUp);
         closeButton.onClick.AddListener(Close);
     }
 
@@ -80,14 +83,28 @@ public class UIFestival : WindowBase
             price += (int) Festival.GetSellPrice(item).Count;
             names.Add(item.Data.name + " x" + item.Count);
         }
-        load.text = loaded.Count > 0 ? Language.Get("festival_load", string.Join(", ", names), price.ToString(), Clocks.SecToTime(Festival.GetWaitTime(loaded))) : string.Empty;
+        load.text = loaded.Count > 0 ? Language.Get("festival_load", string.Join(", ", names), price.ToString(), Clocks.SecToTime(Festival.GetWaitTime(loaded)))
+            : Festival.IsAvailable ? string.Empty : Language.Get("festival_speedup", Festival.SpeedPrice.ToString());
         sell.gameObject.SetActive(loaded.Count > 0 && Festival.IsAvailable);
+        speedUp.gameObject.SetActive(!Festival.IsAvailable);
     }
 
     private void Act(Action _action)
     {
         _action();
         Refresh();
+    }
+
+    /// <summary> Ends the sale's wait now for SpeedPrice gems </summary>
+    private void SpeedUp()
+    {
+        Payment.Pay(new Item(ItemDatabase.instance.bankCurrencyId, Festival.SpeedPrice), StatisticTag.RECIPE_SPEEDUP, () =>
+        {
+            Festival.SpeedUp();
+            // The festival's own wait ends with it
+            Player.Current.Entities.GetEntity<EntityFestival>().GetData<Mimenia.SDK.Entities.ComponentJobQueueData>().ClearJobs();
+            Refresh();
+        }, null, gameObject);
     }
 
     private void Sell()

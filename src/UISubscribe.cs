@@ -15,6 +15,7 @@ public class UISubscribe : WindowBase
     [SerializeField] private ModeSwitcher modeSwitcher = null;
     [SerializeField] private Button subscribeButton = null;
     [SerializeField] private Button unsubscribeButton = null;
+    [SerializeField] private Button closeButton = null;
     [SerializeField] private Text timeText = null;
     [SerializeField] private GUIList bonusItems = null;
     [SerializeField] private Image unclickableBG = null;
@@ -55,6 +56,7 @@ public class UISubscribe : WindowBase
         base.OnOpen();
         subscribeButton.onClick.AddListener(Subscribe);
         unsubscribeButton.onClick.AddListener(Unsuscribe);
+        closeButton.onClick.AddListener(Close);
     }
     public override void OnClose()
     {
@@ -63,6 +65,7 @@ public class UISubscribe : WindowBase
         // handlers.
         subscribeButton.onClick.RemoveAllListeners();
         unsubscribeButton.onClick.RemoveAllListeners();
+        closeButton.onClick.RemoveAllListeners();
         // Init subscribes this only in active mode. Removing it unconditionally stops ticks after
         // close either way.
         Clocks.OnTick -= UpdateTimer;

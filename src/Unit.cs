@@ -110,6 +110,13 @@ public class Unit : MonoBehaviour
     {
         if (!IsMoving || Time.time < pausedUntil)
             return;
+        if (pausedUntil > 0f)
+        {
+            // The pause is over: the unit walks on, and so does its appearance
+            pausedUntil = 0f;
+            if (appearance != null)
+                appearance.OnWalk();
+        }
         Vector3 way = destination - transform.position;
         float step = GetSpeed() * Time.deltaTime;
         Vector3 position = way.magnitude <= step ? destination : transform.position + way * (step / way.magnitude);

@@ -29,8 +29,11 @@ namespace Start
                     handled = true;
                 }
             }
+            // A UI object that takes presses: the finger goes down and up on it
+            if (!handled && (target.GetComponents<IPointerDownHandler>().Any() || target.GetComponents<IPointerUpHandler>().Any()))
+                Press(target);
             // Unity's own path for a tap on an object with no handler
-            if (!handled)
+            else if (!handled)
                 target.SendMessage("OnTap");
         }
 
@@ -41,28 +44,43 @@ namespace Start
                          ?? ScreenText.Buttons().FirstOrDefault(_b => string.Equals(ScreenText.LabelOf(_b), _path, StringComparison.OrdinalIgnoreCase))
                          ?? throw new ArgumentException("no button " + _path);
             // The finger goes down and up on the button, then the button takes the click, as in Unity
-            var data = new PointerEventData(null) {pointerPress = button.gameObject, hovered = {button.gameObject}};
-            foreach (var handler in button.GetComponents<IPointerDownHandler>())
-                handler.OnPointerDown(data);
-            foreach (var handler in button.GetComponents<IPointerUpHandler>())
-                handler.OnPointerUp(data);
+            Press(button.gameObject);
             button.onClick.Invoke();
         }
 
-        /// <summary> "ITEM NAME": a drag of the UI item onto the scene object </summary>
+        /// <summary> The finger goes down on the object and up again over it </summary>
+        private static void Press(GameObject _target)
+        {
+            var data = new PointerEventData(null) {pointerPress = _target, pointerEnter = _target, hovered = {_target}};
+            foreach (var handler in _target.GetComponents<IPointerDownHandler>())
+                handler.OnPointerDown(data);
+            foreach (var handler in _target.GetComponents<IPointerUpHandler>())
+                handler.OnPointerUp(data);
+        }
+
+        /// <summary>
+        /// "ITEM NAME, NAME…": a drag of the UI item over the scene objects in turn, ending on the last.
+        /// It stays a frame on each, so a name repeated holds the drag there longer.
+        /// </summary>
         public static void Drag(string _arg)
         {
-            string[] names = _arg.Split(' ', 2);
-            var item = Find(names[0]) ?? throw new ArgumentException("no item " + names[0]);
-            var target = Find(names[1]) ?? throw new ArgumentException("no object " + names[1]);
-            // The pointer moves from the item to the object, far enough not to count as a tap.
+            string[] words = _arg.Split(' ', 2);
+            var item = Find(words[0]) ?? throw new ArgumentException("no item " + words[0]);
+            var targets = words[1].Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)
+                .Select(_name => Find(_name) ?? throw new ArgumentException("no object " + _name)).ToList();
+            // The pointer moves from the item to the objects, far enough not to count as a tap.
             var data = new PointerEventData(null) {pointerDrag = item, pressPosition = new Vector2(0f, 0f), position = new Vector2(200f, 0f)};
-            data.pointerCurrentRaycast = new RaycastResult {gameObject = target};
-            UnityEngine.Input.mousePosition = GameCamera.instance.camera.WorldToScreenPoint(target.transform.position);
             foreach (var handler in item.GetComponents<IBeginDragHandler>())
                 handler.OnBeginDrag(data);
-            foreach (var handler in item.GetComponents<IDragHandler>())
-                handler.OnDrag(data);
+            for (int i = 0; i < targets.Count; i++)
+            {
+                if (i > 0)
+                    EngineHost.Step();
+                data.pointerCurrentRaycast = new RaycastResult {gameObject = targets[i]};
+                UnityEngine.Input.mousePosition = GameCamera.instance.camera.WorldToScreenPoint(targets[i].transform.position);
+                foreach (var handler in item.GetComponents<IDragHandler>())
+                    handler.OnDrag(data);
+            }
             foreach (var handler in item.GetComponents<IEndDragHandler>())
                 handler.OnEndDrag(data);
         }

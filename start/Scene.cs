@@ -47,6 +47,10 @@ namespace Start
                     ContentFields.Apply(window.GetComponent(type), scene.Get<JsonObject>(type.Name));
             }
             LinkDialogParts(gui.GetComponentInChildren<UIDialog>(true));
+            // The language list's row prefab: its text in the game's main font, as the asset has it
+            var rows = (GameObject) typeof(GUIList).GetField("Prefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gui.GetComponentInChildren<UILanguageSelect>(true).Options);
+            rows.SetActive(false);
+            rows.AddComponent<UILanguageSelectButton>().Text.font = LanguageFontSwapperSettings.GetFont("Main");
             Gui = gui.AddComponent<GUIManager>();
             gui.SetActive(true);
             BuildHud(gui.transform);

@@ -164,8 +164,11 @@ namespace UnityEngine
 
         public static void SendApplicationPause(bool paused)
         {
+            // Unity tells of the focus too: lost before the pause, back after it
+            if (paused) Engine.Broadcast("OnApplicationFocus", false);
             Engine.Broadcast("OnApplicationPause", paused);
             if (paused) PlayerPrefs.Save();
+            else Engine.Broadcast("OnApplicationFocus", true);
         }
 
         public static void SendApplicationQuit()

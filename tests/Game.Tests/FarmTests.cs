@@ -1,3 +1,4 @@
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -48,6 +49,11 @@ namespace Game.Tests
             var player = StartGame();
             player.Items.RemoveItem(Wheat, 3, null, StatisticTag.None);
             Assert.True(EntityFarm.IsAllSpent(Wheat));
+            // The seed's icon marks the free seed, and a tap on it shows its hint
+            PlayerInput.Tap("farm_1");
+            Assert.Contains(Object.FindObjectsOfType<DragItemPrefab>(), _i => _i.name == "wheat" && _i.GetComponentsInChildren<UnityEngine.UI.Text>().Any(_t => _t.text == "1"));
+            PlayerInput.Tap("wheat");
+            Assert.True(GUIManager.Instance.GetWindow<UIItemHint>().IsOpened);
 
             Plant("farm_1");
 

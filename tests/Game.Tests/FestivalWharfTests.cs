@@ -51,6 +51,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FestivalSaleIsSpedUpForGems()
+        {
+            var player = StartGame();
+            int gemsId = ItemDatabase.instance.bankCurrencyId;
+            player.Items.RemoveItem(gemsId, player.Items.ItemCount(gemsId) - Festival.SpeedPrice + 1, null, Mimenia.SDK.Plugins.StatisticTag.None);
+            PlayerInput.Tap("festival");
+            PlayerInput.Click("storage/wheat/button");
+            PlayerInput.Click("UIFestival/sell");
+
+            // Too few gems: the gems page opens and the sale waits on
+            PlayerInput.Click("UIFestival/speedUp");
+            Assert.Equal(gemsId, GUIManager.Instance.GetWindow<UIBank>().Page.ItemId);
+            Assert.False(Festival.IsAvailable);
+
+            player.Items.AddItem(gemsId, 1);
+            PlayerInput.Click("UIFestival/speedUp");
+            Assert.Equal(0, player.Items.ItemCount(gemsId));
+            Assert.True(Festival.IsAvailable);
+            Assert.True(Festival.IsPendingReward);
+        }
+
+        [Fact]
         public void BuyAndSellPricesUseTheirCoefficients()
         {
             StartGame();

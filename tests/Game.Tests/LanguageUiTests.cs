@@ -16,17 +16,13 @@ namespace Game.Tests
         {
             StartGame();
             var select = Scene.Gui.GetWindow<UILanguageSelect>();
-            // The list's prefab text uses the game's main font, as the asset does
-            var prefab = (GameObject) typeof(GUIList).GetField("Prefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(select.Options);
-            var main = LanguageFontSwapperSettings.GetInfo(LanguageCode.ru).Swaps[0].Source;
-            prefab.AddComponent<UILanguageSelectButton>().Text.font = main;
             PlayerInput.Click("SettingsButton");
             PlayerInput.Click("UISettingsInterface/LanguageButton");
 
-            var buttons = select.Options.GetComponentsInChildren<UILanguageSelectButton>().Where(_b => _b.gameObject != prefab).ToArray();
+            var buttons = select.Options.GetComponentsInChildren<UILanguageSelectButton>();
             Assert.Equal(new[] {"English", "Русский"}, buttons.Select(_b => _b.Text.text));
             Assert.Equal("Main_Cyrillic", buttons[1].Text.font.name);
-            Assert.Same(main, buttons[0].Text.font);
+            Assert.Equal("Main", buttons[0].Text.font.name);
             PlayerInput.Click("Русский");
 
             Assert.Equal(LanguageCode.ru, Language.CurrentLanguage);

@@ -3,7 +3,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Start;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
@@ -16,24 +15,6 @@ namespace Game.Tests
             Object.FindObjectsOfType<Transform>().Where(_t => _t.gameObject.activeInHierarchy && _t.name == _name).Select(_t => _t.gameObject).FirstOrDefault();
 
         private static T Entity<T>(string _name) where T : EntityBase => (T) Find(_name).GetComponent<EntityView>().Entity;
-
-        /// <summary> One drag of the panel's item that passes over each object in turn, held _seconds over each </summary>
-        private static void DragOver(string _item, float _seconds, params string[] _objects)
-        {
-            var item = Find(_item);
-            var data = new PointerEventData(null) {pointerDrag = item, pressPosition = new Vector2(0f, 0f), position = new Vector2(200f, 0f)};
-            foreach (var handler in item.GetComponents<IBeginDragHandler>())
-                handler.OnBeginDrag(data);
-            foreach (var name in _objects)
-            {
-                data.pointerCurrentRaycast = new RaycastResult {gameObject = Find(name)};
-                foreach (var handler in item.GetComponents<IDragHandler>())
-                    handler.OnDrag(data);
-                EngineHost.Run(_seconds);
-            }
-            foreach (var handler in item.GetComponents<IEndDragHandler>())
-                handler.OnEndDrag(data);
-        }
 
         private static bool DialogOpen => Scene.Gui.GetWindow<UIDialog>().IsOpened;
 
@@ -86,7 +67,7 @@ namespace Game.Tests
             StartGame();
             PlayerInput.Tap("chicken_yard");
             // Held over the first animal, back over it, then over the second one
-            DragOver("wheat", 0.5f, "chicken_1", "chicken_1", "chicken_2");
+            PlayerInput.Drag("wheat chicken_1, chicken_1, chicken_2");
             Assert.Equal(1, Count("wheat"));
             Assert.True(Entity<EntityProducer>("chicken_1").IsWorking());
             Assert.True(Entity<EntityProducer>("chicken_2").IsWorking());
@@ -131,6 +112,8 @@ namespace Game.Tests
             EngineHost.Run(2.5f);
             Assert.Equal(Vector3.one, chicken.appearance.ScalingNode.localScale);
             Assert.NotEqual(position, chicken.transform.position);
+            // It walks on, and looks it
+            Assert.StartsWith("Walk", chicken.GetComponentInChildren<Animator>().ToString());
         }
 
         [Fact]
@@ -174,11 +157,12 @@ namespace Game.Tests
             StartGame();
             PlayerInput.Tap("stump");
             var part = Find("stump").GetComponent<ClearableObjectItem>();
-            DragOver("pickaxe", 0.1f, "stump");
+            PlayerInput.Drag("pickaxe stump");
             Assert.Equal(ClearableObjectItem.ClearState.Uncleared, part.State);
             Assert.Equal(1f, part.Life);
 
-            DragOver("pickaxe", 0.4f, "stump");
+            // Held over it for four frames
+            PlayerInput.Drag("pickaxe stump, stump, stump, stump");
             Assert.Equal(ClearableObjectItem.ClearState.Cleared, part.State);
             Assert.Equal(230, Count("coins"));
         }
@@ -189,7 +173,7 @@ namespace Game.Tests
             var player = StartGame();
             player.Items.RemoveItem(ItemDatabase.instance.entries.First(_d => _d.name == "axe").id, 1, null, Mimenia.SDK.Plugins.StatisticTag.DESTROY);
             PlayerInput.Tap("garbage_1");
-            DragOver("axe", 0.1f, "garbage_1", "garbage_2");
+            PlayerInput.Drag("axe garbage_1, garbage_2");
             Assert.Contains("axe x2", ScreenText.Show());
 
             PlayerInput.Click("Buy");

@@ -90,6 +90,8 @@ namespace Game.Tests
 
             PlayerInput.Click("UISuperFriendly/quest2/button");
             Assert.Equal(SocialManager.groupURL, EngineHost.LastOpenedUrl);
+            // Back from the group's page the quest offers its reward
+            Assert.Contains("Take the reward", ScreenText.Show());
             PlayerInput.Click("UISuperFriendly/quest2/button");
             PlayerInput.Click("UISuperFriendly/CloseButton");
             EngineHost.Step();

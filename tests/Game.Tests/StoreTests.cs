@@ -1,6 +1,8 @@
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.IAP;
+using Mimenia.SDK.Tools;
 using Mimenia.SDK.VIPBonus;
 using Start;
 using UnityEngine;
@@ -50,6 +52,16 @@ namespace Game.Tests
             PlayerInput.Click("UIDailyBonus/closeButton");
             EngineHost.Run(1f);
             Assert.Equal(coins + 50, Coins(player));
+
+            // The next game day the farm loads with the next day's bonus waiting over the building
+            Quit();
+            var slot = JsonObject.FromJson(PlayerPrefs.GetString("data_0"));
+            slot["last"] = Clocks.DateTimeNow.AddDays(-1).ToBinary().ToString();
+            PlayerPrefs.SetString("data_0", slot.ToJson());
+            player = StartGame();
+            Assert.False(Window<UIDialog>().IsOpened);
+            Assert.False(player.Entities.GetEntity<EntityDaily>().IsCollected);
+            Assert.Contains(Object.FindObjectsOfType<BubbleGroup>(), _g => _g.name == "coin" && _g.gameObject.activeInHierarchy);
         }
 
         [Fact]
@@ -126,7 +138,7 @@ namespace Game.Tests
             Assert.Equal(refill.MaxCount, seeds);
             Assert.True(VIP.GetLeftTime(VIP.BoosterType.Subscribtion) > 0);
             // A subscriber's building opens the daily bonus; closing it collects the subscriber's gift.
-            Window<UISubscribe>().Close();
+            PlayerInput.Click("UISubscribe/closeButton");
             PlayerInput.Tap("subscription");
             EngineHost.Run(3f);
             Assert.True(Window<UIDailyBonus>().IsOpened);
@@ -168,7 +180,10 @@ namespace Game.Tests
             var player = StartGame();
             int gems = Gems(player);
 
-            IAPWrapper.Purchase(BankBundles.getByTag("gems_small").ShopTag);
+            // The gems page lists the gem packs alone, each with its own buy button
+            UIBank.ShowPage(ItemDatabase.instance.bankCurrencyId, Mimenia.SDK.Plugins.StatisticTag.None);
+            Assert.Equal(new[] {"gems_small"}, Window<UIBank>().Page.Bundles.Select(_b => _b._tag));
+            PlayerInput.Click("UIBank/bundles/gems_small/button");
             EngineHost.Run(1f);
 
             // 40+10*L gems

@@ -12,7 +12,8 @@ namespace Mimenia.SDK.Items.Store
         public BankPage(int _itemId)
         {
             ItemId = _itemId;
-            Bundles = BankBundles.list != null ? BankBundles.list.FindAll(good => good.id == _itemId) : new List<VirtualGood>();
+            // The bundles of the page that the currency names; offers and the subscription have pages of their own
+            Bundles = BankBundles.list != null ? BankBundles.list.FindAll(good => good.id == _itemId && good.page == ItemDatabase.instance[_itemId].name) : new List<VirtualGood>();
         }
 
         public string Title
