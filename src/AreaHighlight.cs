@@ -5,8 +5,6 @@ public class AreaHighlight : MonoBehaviour
 {
     public static AreaHighlight instance { get; private set; }
 
-    public Area Area { get; private set; }
-
     private void Awake()
     {
         instance = this;
@@ -15,7 +13,6 @@ public class AreaHighlight : MonoBehaviour
     /// <summary> Covers the zone </summary>
     public void ShowHighlight(Area _area)
     {
-        Area = _area;
         transform.position = _area.Center;
         transform.localScale = _area.Size;
         gameObject.SetActive(true);
@@ -23,7 +20,6 @@ public class AreaHighlight : MonoBehaviour
 
     public void HideHighlight()
     {
-        Area = null;
         gameObject.SetActive(false);
     }
 }

@@ -21,11 +21,8 @@ public class DatabaseEntry : ScriptableObject
 [AttributeUsage(AttributeTargets.Field)]
 public class IdAttribute : PropertyAttribute
 {
-    public readonly Type Database;
-
     public IdAttribute(Type _database)
     {
-        Database = _database;
     }
 }
 

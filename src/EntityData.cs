@@ -104,8 +104,6 @@ public class EntityBuildData
 {
     public readonly EntityData Entity;
     public readonly int Level;
-    /// <summary> How many can stand on the map </summary>
-    public readonly int Count;
     /// <summary> The currency of the price </summary>
     public readonly ItemData itemType;
     public readonly int price;
@@ -114,7 +112,6 @@ public class EntityBuildData
     {
         Entity = _entity;
         Level = _data.Get("level", _entity.Level);
-        Count = _data.Get("count", 1);
         itemType = ItemDatabase.instance[_data.Get("item", ItemDatabase.instance.basicCurrencyId)];
         price = _data.Get("price", 0);
     }

@@ -22,7 +22,7 @@ public abstract class EntityPort : EntityBase
             Quest = _quest;
         }
 
-        public Request(JsonObject _data, Player _player) : this(new QuestInfo(_data, _player))
+        public Request(JsonObject _data, Player _player) : this(new QuestInfo(_data))
         {
         }
 

@@ -176,14 +176,7 @@ public class Expression
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = true)]
 public class ExpressionArgumentAttribute : Attribute
 {
-    public string Name { get; }
-    public double Default { get; }
-    public string Description { get; }
-
     public ExpressionArgumentAttribute(string _name, double _default, string _description)
     {
-        Name = _name;
-        Default = _default;
-        Description = _description;
     }
 }

@@ -21,8 +21,7 @@ public static class ItemDescription
 {
     public enum Type
     {
-        Short,
-        Full
+        Short
     }
 }
 

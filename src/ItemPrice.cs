@@ -1,12 +1,7 @@
 /// <summary> An item named in a table cell, with its amount, such as "wood:3" </summary>
 public class ItemPrice
 {
-    public readonly string name;
-    public readonly int count;
-
     public ItemPrice(string _name, int _count)
     {
-        name = _name;
-        count = _count;
     }
 }

@@ -23,11 +23,6 @@ public class JsonObject : Dictionary<string, object>
     {
         return JsonValue.Write(this);
     }
-
-    public override string ToString()
-    {
-        return ToJson();
-    }
 }
 
 public class JsonArray : List<object>
@@ -47,11 +42,6 @@ public class JsonArray : List<object>
     public string ToJson()
     {
         return JsonValue.Write(this);
-    }
-
-    public override string ToString()
-    {
-        return ToJson();
     }
 }
 

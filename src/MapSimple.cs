@@ -9,8 +9,6 @@ public interface IMapObject : IClickable
     Transform transform { get; }
     /// <summary> Footprint on the map </summary>
     Vector3 Size { get; }
-    bool IsClickable { get; }
-    bool IsDynamic { get; }
 }
 
 /// <summary> Placement on the navigation grid </summary>

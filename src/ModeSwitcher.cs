@@ -6,18 +6,10 @@ using UnityEngine;
 /// </summary>
 public class ModeSwitcher : MonoBehaviour
 {
-    private int mode = -1;
-
-    /// <summary> The name of the current mode </summary>
-    public string ModeName { get; private set; }
-
     public int Mode
     {
-        get { return mode; }
         set
         {
-            mode = value;
-            ModeName = value >= 0 && value < transform.childCount ? transform.GetChild(value).name : null;
             for (int i = 0; i < transform.childCount; i++)
                 transform.GetChild(i).gameObject.SetActive(i == value);
         }
@@ -33,7 +25,6 @@ public class ModeSwitcher : MonoBehaviour
                 index = i;
         }
         Mode = index;
-        ModeName = _name;
     }
 }
 

@@ -7,13 +7,9 @@ public class SelectionHighlight : MonoBehaviour
 
     public static SelectionHighlight instance => created != null ? created : (created = new GameObject("SelectionHighlight").AddComponent<SelectionHighlight>());
 
-    /// <summary> The highlighted map object, or null </summary>
-    public MapObject Target { get; private set; }
-
     /// <summary> Puts the marker under _target, sized to it; _animate pops it up </summary>
     public void ShowHighlight(MapObject _target, bool _animate)
     {
-        Target = _target;
         transform.SetParent(_target.transform, false);
         transform.localPosition = Vector3.zero;
         gameObject.SetActive(true);
@@ -29,7 +25,6 @@ public class SelectionHighlight : MonoBehaviour
 
     public void HideHighlight()
     {
-        Target = null;
         transform.SetParent(null, false);
         gameObject.SetActive(false);
     }

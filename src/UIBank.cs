@@ -15,8 +15,6 @@ public class UIBank : WindowBase
     [SerializeField] private Button closeButton;
 
     public BankPage Page { get; private set; }
-    /// <summary> Why the bank was opened </summary>
-    public StatisticTag Tag { get; private set; }
 
     protected override void Awake()
     {
@@ -30,7 +28,6 @@ public class UIBank : WindowBase
     {
         var bank = GUIManager.Instance.GetWindow<UIBank>();
         bank.Page = new BankPage(_itemId);
-        bank.Tag = _tag;
         bank.Open();
 
         bank.title.text = bank.Page.Title;

@@ -10,9 +10,6 @@ public class UIItemHint : WindowBase, IHintWindow
 {
     [SerializeField] private Text text;
 
-    /// <summary> What the hint points at </summary>
-    public Transform Target { get; private set; }
-
     protected override void Awake()
     {
         base.Awake();
@@ -60,7 +57,6 @@ public class UIItemHint : WindowBase, IHintWindow
                 hint.Append("\n").Append(Clocks.SecToTime(_recipe.Time));
         }
         text.text = hint.ToString();
-        Target = _target;
         Open();
     }
 }

@@ -77,7 +77,6 @@ namespace UnityEngine.Purchasing
     public class ProductDefinition
     {
         public string id { get; }
-        public string storeSpecificId => id;
         public ProductType type { get; }
 
         public ProductDefinition(string id, ProductType type)
@@ -89,7 +88,6 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public string localizedPriceString = string.Empty;
         public decimal localizedPrice;
         public string isoCurrencyCode = "USD";
     }
@@ -197,7 +195,6 @@ namespace UnityEngine.Purchasing
         }
 
         public Result isSubscribed() => end > Time.realtimeSinceStartup ? Result.True : Result.False;
-        public Result isExpired() => end > Time.realtimeSinceStartup ? Result.False : Result.True;
         public Result isCancelled() => Result.False;
         public Result isAutoRenewing() => StandInStore.AutoRenewing && isSubscribed() == Result.True ? Result.True : Result.False;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8 }
-
     public class Sprite : Object { }
     public class Texture : Object { }
 
@@ -48,21 +46,13 @@ namespace UnityEngine
         public void Emit(int count) => particleCount += count;
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal string m_Name;
-        internal int m_Hash;
-        public bool IsName(string name) => name == m_Name || Animator.StringToHash(name) == m_Hash;
-        public int shortNameHash => m_Hash;
-    }
-
     // Keeps the parameters and the state set on it; every state exists.
     public class Animator : Behaviour
     {
         private static readonly Dictionary<int, string> s_Names = new Dictionary<int, string>();
         private readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
         private readonly HashSet<string> m_Triggers = new HashSet<string>();
-        private AnimatorStateInfo m_State;
+        private string m_State;
 
         public float speed { get; set; } = 1f;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
@@ -79,27 +69,23 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool value) => m_Bools[name] = value;
-        public bool GetBool(string name) => m_Bools.TryGetValue(name, out var v) && v;
         public void SetTrigger(string name) => m_Triggers.Add(name);
         public void ResetTrigger(string name) => m_Triggers.Remove(name);
 
         public bool HasState(int layerIndex, int stateID) => true;
-        public void Play(string stateName) => m_State = new AnimatorStateInfo { m_Name = stateName, m_Hash = StringToHash(stateName) };
+        public void Play(string stateName) => m_State = stateName;
         public void Play(int stateNameHash)
         {
-            string stateName;
-            lock (s_Names) s_Names.TryGetValue(stateNameHash, out stateName);
-            m_State = new AnimatorStateInfo { m_Name = stateName, m_Hash = stateNameHash };
+            lock (s_Names) s_Names.TryGetValue(stateNameHash, out m_State);
         }
         public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_State;
 
         // The state and the bools that are on, for the host's screen.
         public override string ToString()
         {
             var on = new List<string>();
             foreach (var pair in m_Bools) if (pair.Value) on.Add(pair.Key);
-            return (m_State.m_Name ?? "-") + (on.Count > 0 ? " [" + string.Join(", ", on) + "]" : "");
+            return (m_State ?? "-") + (on.Count > 0 ? " [" + string.Join(", ", on) + "]" : "");
         }
     }
 

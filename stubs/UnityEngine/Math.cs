@@ -248,7 +248,6 @@ namespace UnityEngine
     {
         private static System.Random s_Rng = new System.Random();
 
-        public static void InitState(int seed) => s_Rng = new System.Random(seed);
         // int: max exclusive; float: max inclusive.
         public static int Range(int min, int max) => max <= min ? min : s_Rng.Next(min, max);
         public static float Range(float min, float max) => min + (float)s_Rng.NextDouble() * (max - min);

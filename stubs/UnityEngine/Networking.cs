@@ -11,7 +11,6 @@ namespace UnityEngine.Networking
         public string Url { get; internal set; }
         public string Method { get; internal set; }
         public byte[] Body { get; internal set; }
-        public string BodyText => Body == null ? "" : Encoding.UTF8.GetString(Body);
     }
 
     // What a stand-in server answers.

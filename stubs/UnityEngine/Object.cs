@@ -13,7 +13,6 @@ namespace UnityEngine
         internal bool m_Destroyed;
 
         public string name { get => GetName(); set => SetName(value); }
-        public HideFlags hideFlags { get; set; }
         internal virtual string GetName() => m_Name;
         internal virtual void SetName(string value) => m_Name = value ?? "";
 

@@ -161,13 +161,13 @@ namespace Game.Tests
             var request = wharf.Requests[0];
             player.Items.AddItems(request.Items, null, Mimenia.SDK.Plugins.StatisticTag.QUEST, ProcessMethod.NoCheck);
             wharf.Fill(request);
-            var saved = wharf.Requests.Select(_r => _r.Serialize().ToString()).ToList();
+            var saved = wharf.Requests.Select(_r => _r.Serialize().ToJson()).ToList();
             long arrival = wharf.NextArriveTime;
 
             player = Restart();
             wharf = player.Entities.GetEntity<EntityWharf>();
 
-            Assert.Equal(saved, wharf.Requests.Select(_r => _r.Serialize().ToString()).ToList());
+            Assert.Equal(saved, wharf.Requests.Select(_r => _r.Serialize().ToJson()).ToList());
             Assert.True(wharf.Requests[0].IsComplete);
             Assert.False(wharf.Requests[1].IsComplete);
             Assert.True(wharf.IsTask);

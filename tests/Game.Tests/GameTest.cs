@@ -33,7 +33,6 @@ namespace Game.Tests
             ((IDictionary) typeof(ServerDataTransfer).GetField("cache", flags).GetValue(null)).Clear();
             ((IDictionary) typeof(Player).GetField("param", flags).GetValue(null)).Clear();
             UnityEngine.Purchasing.StandInStore.Reset();
-            Firebase.Functions.FirebaseFunctions.ReceiptsValid = false;
             Mimenia.SDK.IAP.SpecialOffers.Offer = null;
             Mimenia.SDK.IAP.SpecialOffers.Timeout = -1;
             Mimenia.SDK.SocialPlatforms.SocialManager.player = null;

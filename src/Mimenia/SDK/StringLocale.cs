@@ -19,10 +19,5 @@ namespace Mimenia.SDK
         {
             return _text == null ? null : Language.Get(_text.key);
         }
-
-        public override string ToString()
-        {
-            return this;
-        }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Firebase Cloud Functions SDK (namespace Firebase.Functions).
 // There is no server: callables are answered in process. The only server function the game calls
-// is "validate" (a store receipt check), which answers "0" (not valid) unless a test sets
-// FirebaseFunctions.ReceiptsValid, when it answers "1". Calls return already completed Tasks.
+// is "validate" (a store receipt check), which answers "0" (not valid). Calls return already
+// completed Tasks.
 using System;
 using System.Threading.Tasks;
 
@@ -9,9 +9,6 @@ namespace Firebase.Functions
 {
     public sealed class FirebaseFunctions
     {
-        /// <summary>Test hook: when true the "validate" callable accepts every non-empty receipt.</summary>
-        public static bool ReceiptsValid { get; set; }
-
         public static FirebaseFunctions DefaultInstance { get; } = new FirebaseFunctions();
 
         private FirebaseFunctions()
@@ -28,8 +25,7 @@ namespace Firebase.Functions
             switch (_name)
             {
                 case "validate":
-                    var receipt = _data as string;
-                    return ReceiptsValid && !string.IsNullOrEmpty(receipt) ? "1" : "0";
+                    return "0";
                 default:
                     throw new FunctionsException("NOT_FOUND: no callable function named '" + _name + "'");
             }

@@ -10,23 +10,15 @@ namespace GoogleMobileAds.Api
 {
     public static class MobileAds
     {
-        public static string AppId { get; private set; }
-
-        public static bool IsInitialized => AppId != null;
-
         public static void Initialize(string _appId)
         {
-            AppId = _appId ?? string.Empty;
         }
     }
 
     public sealed class AdRequest
     {
-        public IReadOnlyCollection<string> Keywords { get; }
-
-        private AdRequest(HashSet<string> _keywords)
+        private AdRequest()
         {
-            Keywords = _keywords;
         }
 
         public sealed class Builder
@@ -35,17 +27,13 @@ namespace GoogleMobileAds.Api
 
             public AdRequest Build()
             {
-                return new AdRequest(new HashSet<string>(Keywords));
+                return new AdRequest();
             }
         }
     }
 
     public sealed class RewardBasedVideoAd
     {
-        /// <summary>Test hooks: the reward that a shown ad grants.</summary>
-        public static string RewardType { get; set; } = "reward";
-        public static double RewardAmount { get; set; } = 1;
-
         public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
 
         public event EventHandler<EventArgs> OnAdLoaded;
@@ -63,8 +51,6 @@ namespace GoogleMobileAds.Api
         /// <summary>Number of ads shown so far.</summary>
         public int ShownCount { get; private set; }
 
-        public string AdUnitId { get; private set; }
-
         private RewardBasedVideoAd()
         {
         }
@@ -77,7 +63,6 @@ namespace GoogleMobileAds.Api
                 return;
             }
 
-            AdUnitId = _adUnitId;
             loaded = true;
             OnAdLoaded?.Invoke(this, EventArgs.Empty);
         }
@@ -95,7 +80,7 @@ namespace GoogleMobileAds.Api
             ShownCount++;
             OnAdOpening?.Invoke(this, EventArgs.Empty);
             OnAdStarted?.Invoke(this, EventArgs.Empty);
-            OnAdRewarded?.Invoke(this, new Reward { Type = RewardType, Amount = RewardAmount });
+            OnAdRewarded?.Invoke(this, new Reward { Type = "reward", Amount = 1 });
             OnAdClosed?.Invoke(this, EventArgs.Empty);
         }
     }

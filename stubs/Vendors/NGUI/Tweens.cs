@@ -40,9 +40,9 @@ public class EventDelegate
 
 public abstract class UITweener : MonoBehaviour
 {
-    public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
+    public enum Method { Linear, EaseInOut }
 
-    public enum Style { Once, Loop, PingPong }
+    public enum Style { Once }
 
     public Method method = Method.Linear;
     public Style style = Style.Once;
@@ -52,9 +52,6 @@ public abstract class UITweener : MonoBehaviour
     private float factor;
     private float direction = 1f;
     private bool playing;
-
-    /// <summary>Progress from the start (0) to the end (1), before easing.</summary>
-    public float tweenFactor => factor;
 
     public void PlayForward() => Play(true);
 
@@ -90,16 +87,7 @@ public abstract class UITweener : MonoBehaviour
 
         factor += direction * (duration > 0f ? Time.deltaTime / duration : 1f);
 
-        if (style == Style.Loop)
-        {
-            factor -= System.MathF.Floor(factor);
-        }
-        else if (style == Style.PingPong && (factor > 1f || factor < 0f))
-        {
-            factor = factor > 1f ? 2f - factor : -factor;
-            direction = -direction;
-        }
-        else if (style == Style.Once && (factor >= 1f || factor <= 0f))
+        if (factor >= 1f || factor <= 0f)
         {
             Finish();
             return;
@@ -137,8 +125,6 @@ public abstract class UITweener : MonoBehaviour
     {
         switch (method)
         {
-            case Method.EaseIn: return _t * _t;
-            case Method.EaseOut: return 1f - (1f - _t) * (1f - _t);
             case Method.EaseInOut: return _t * _t * (3f - 2f * _t);
             default: return _t;
         }

@@ -9,7 +9,7 @@ using UnityEngine;
 namespace Pathfinding
 {
     /// <summary>An integer world position in thousandths of a unit.</summary>
-    public struct Int3 : System.IEquatable<Int3>
+    public struct Int3
     {
         public const int Precision = 1000;
 
@@ -34,11 +34,6 @@ namespace Pathfinding
             return new Int3(Mathf.RoundToInt(_p.x * Precision), Mathf.RoundToInt(_p.y * Precision), Mathf.RoundToInt(_p.z * Precision));
         }
 
-        public static bool operator ==(Int3 _a, Int3 _b) => _a.x == _b.x && _a.y == _b.y && _a.z == _b.z;
-        public static bool operator !=(Int3 _a, Int3 _b) => !(_a == _b);
-        public bool Equals(Int3 _other) => this == _other;
-        public override bool Equals(object _obj) => _obj is Int3 other && this == other;
-        public override int GetHashCode() => (x * 73856093) ^ (y * 19349663) ^ (z * 83492791);
         public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
     }
 
@@ -151,11 +146,6 @@ namespace Pathfinding
         protected virtual void OnDestroy()
         {
             if (active == this) active = null;
-        }
-
-        public void Scan()
-        {
-            astarData.gridGraph.Scan();
         }
     }
 }

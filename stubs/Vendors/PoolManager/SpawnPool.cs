@@ -19,26 +19,18 @@ public sealed class SpawnPoolsDict
 {
     private readonly Dictionary<string, SpawnPool> pools = new Dictionary<string, SpawnPool>();
 
-    public SpawnPool this[string _poolName] => TryGetValue(_poolName, out var pool) ? pool : Create(_poolName);
-
-    public bool ContainsKey(string _poolName) => TryGetValue(_poolName, out _);
-
-    public bool TryGetValue(string _poolName, out SpawnPool _pool)
+    /// <summary>The pool of that name; a new one, on a new root object named "{name}Pool", when there is none.</summary>
+    public SpawnPool this[string _poolName]
     {
-        // A pool whose object was destroyed counts as gone.
-        if (pools.TryGetValue(_poolName, out _pool) && _pool != null) return true;
-        pools.Remove(_poolName);
-        _pool = null;
-        return false;
-    }
-
-    /// <summary>Makes a pool on a new root object named "{name}Pool".</summary>
-    public SpawnPool Create(string _poolName)
-    {
-        var pool = new GameObject(_poolName + "Pool").AddComponent<SpawnPool>();
-        pool.poolName = _poolName;
-        pools[_poolName] = pool;
-        return pool;
+        get
+        {
+            // A pool whose object was destroyed counts as gone.
+            if (pools.TryGetValue(_poolName, out var pool) && pool != null) return pool;
+            pool = new GameObject(_poolName + "Pool").AddComponent<SpawnPool>();
+            pool.poolName = _poolName;
+            pools[_poolName] = pool;
+            return pool;
+        }
     }
 
     internal void Remove(SpawnPool _pool)
@@ -59,7 +51,6 @@ public class SpawnPool : MonoBehaviour
     {
         _prefabPool.spawnPool = this;
         prefabPools[_prefabPool.prefab.name] = _prefabPool;
-        _prefabPool.Preload();
     }
 
     public Transform Spawn(string _prefabName)
@@ -139,9 +130,6 @@ public class PrefabPool
 {
     public Transform prefab;
 
-    /// <summary>Instances made ahead, inactive, when the prefab pool joins its SpawnPool.</summary>
-    public int preloadAmount;
-
     internal SpawnPool spawnPool;
 
     private readonly List<Transform> spawned = new List<Transform>();
@@ -150,18 +138,6 @@ public class PrefabPool
     public PrefabPool(Transform _prefab)
     {
         prefab = _prefab;
-    }
-
-    public int TotalCount => spawned.Count + despawned.Count;
-
-    internal void Preload()
-    {
-        while (TotalCount < preloadAmount)
-        {
-            var instance = Instantiate();
-            instance.gameObject.SetActive(false);
-            despawned.Add(instance);
-        }
     }
 
     public Transform SpawnInstance(Vector3 _position, Quaternion _rotation)
@@ -202,7 +178,7 @@ public class PrefabPool
     private Transform Instantiate()
     {
         var instance = Object.Instantiate(prefab.gameObject).transform;
-        instance.name = prefab.name + (TotalCount + 1).ToString("000");
+        instance.name = prefab.name + (spawned.Count + despawned.Count + 1).ToString("000");
         return instance;
     }
 }

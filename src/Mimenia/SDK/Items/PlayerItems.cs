@@ -32,8 +32,6 @@ namespace Mimenia.SDK.Items
             public int Count;
             public GameObject Object;
             public DisplayType Type;
-            /// <summary> False for an effect added by hand, which changed no count </summary>
-            public bool IsCounted;
 
             public OnItemUpdateStack(int _id, int _count, GameObject _obj, DisplayType _type, bool _isCounted)
             {
@@ -41,7 +39,6 @@ namespace Mimenia.SDK.Items
                 Count = _count;
                 Object = _obj;
                 Type = _type;
-                IsCounted = _isCounted;
             }
         }
 

@@ -84,7 +84,6 @@ namespace Mimenia.SDK.Networking
         /// <summary> Setting the text also writes it to the folder </summary>
         public string Text
         {
-            get { return text ?? (File.Exists(LocalPath) ? File.ReadAllText(LocalPath) : null); }
             set
             {
                 text = value;

@@ -25,7 +25,6 @@ namespace Mimenia.SDK.Networking
 
     public enum StoreParamName
     {
-        mode,
         uid,
         level,
         data

@@ -10,8 +10,7 @@ namespace Mimenia.SDK.Quests
         public enum State
         {
             None,
-            Playing,
-            Complete
+            Playing
         }
 
         /// <summary> Whether the quest has been started (and maybe finished) </summary>

@@ -25,7 +25,6 @@ namespace Mimenia.SDK.Quests
     /// <summary> One order of a player: the goods it asks for, what it gives, and its state </summary>
     public class QuestInfo
     {
-        public readonly Player Player;
         public readonly TaskData Task;
         public readonly List<Item> Items = new List<Item>();
         public readonly List<Item> Rewards = new List<Item>();
@@ -33,13 +32,12 @@ namespace Mimenia.SDK.Quests
         public readonly List<int> HiddenRewards = new List<int>();
         public QuestState state = QuestState.Active;
 
-        public QuestInfo(Player _player, TaskData _task)
+        public QuestInfo(TaskData _task)
         {
-            Player = _player;
             Task = _task;
         }
 
-        public QuestInfo(JsonObject _data, Player _player) : this(_player, TaskDatabase.instance[_data.Get("t", -1)])
+        public QuestInfo(JsonObject _data) : this(TaskDatabase.instance[_data.Get("t", -1)])
         {
             state = (QuestState) _data.Get("s", 0);
             foreach (JsonObject item in _data.Get("i", new JsonArray()))

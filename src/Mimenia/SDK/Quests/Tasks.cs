@@ -20,7 +20,7 @@ namespace Mimenia.SDK.Quests
         /// </summary>
         public QuestInfo AddQuest(TaskData _task)
         {
-            var quest = new QuestInfo(Player, _task);
+            var quest = new QuestInfo(_task);
             var settings = TaskDatabase.instance.Settings.Find(_s => _s.Category == _task.Category) ?? new TaskDatabase.CategorySettings();
             double level = Player.level, random = Random.Range(0f, 1f);
             var L = new Arg("L", level);

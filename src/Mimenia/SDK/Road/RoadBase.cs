@@ -4,15 +4,9 @@ using UnityEngine;
 
 namespace Mimenia.SDK.Road
 {
-    /// <summary> One tile of a road: a node of the navigation grid </summary>
+    /// <summary> One tile of a road, kept by the index of its node on the navigation grid </summary>
     public class RoadPoint
     {
-        public readonly GraphNode Node;
-
-        public RoadPoint(GraphNode _node)
-        {
-            Node = _node;
-        }
     }
 
     /// <summary>
@@ -55,7 +49,7 @@ namespace Mimenia.SDK.Road
         private void Lay(List<GridNode> _tiles)
         {
             foreach (var tile in _tiles)
-                Points[tile.NodeIndex] = new RoadPoint(tile);
+                Points[tile.NodeIndex] = new RoadPoint();
         }
 
         public override JsonObject Serialize()
@@ -75,7 +69,7 @@ namespace Mimenia.SDK.Road
             foreach (object index in _data.Get("p", new JsonArray()))
             {
                 GridNode node = nodes[index.Cast(0)];
-                Points[node.NodeIndex] = new RoadPoint(node);
+                Points[node.NodeIndex] = new RoadPoint();
             }
         }
     }

@@ -7,11 +7,8 @@ namespace Mimenia.SDK.Tools
     [AttributeUsage(AttributeTargets.Field)]
     public class BitMaskAttribute : PropertyAttribute
     {
-        public readonly Type PropType;
-
         public BitMaskAttribute(Type _propType)
         {
-            PropType = _propType;
         }
     }
 }

@@ -24,11 +24,8 @@ namespace Mimenia.SDK.Tools
     [AttributeUsage(AttributeTargets.Field)]
     public class TypeSerialisedFilterAttribute : PropertyAttribute
     {
-        public readonly Type BaseType;
-
         public TypeSerialisedFilterAttribute(Type _baseType)
         {
-            BaseType = _baseType;
         }
     }
 }

@@ -6,15 +6,8 @@ namespace Mimenia.SDK.Plugins.PushNotifications
     /// </summary>
     public class Message
     {
-        public readonly string Id;
-        public readonly int Seconds;
-        public readonly string TextKey;
-
         public Message(string _id, int _seconds, string _textKey)
         {
-            Id = _id;
-            Seconds = _seconds;
-            TextKey = _textKey;
         }
     }
 }
