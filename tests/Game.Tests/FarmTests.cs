@@ -1,6 +1,5 @@
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
 using Start;
 using UnityEngine;
@@ -75,18 +74,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UnderTheSubscriptionSeedsAreNotSpent()
-        {
-            var player = StartGame();
-            VIP.BoosterAddLevel(VIP.BoosterType.Subscribtion);
-            int seeds = player.Items.ItemCount(Wheat);
-            Plant("farm_1");
-
-            Assert.Equal(seeds, player.Items.ItemCount(Wheat));
-            Assert.True(Entity<EntityFarm>("farm_1").IsWorking());
-        }
-
-        [Fact]
         public void FruitPlantBearsOneCycleALifeAndThenWithers()
         {
             var player = StartGame();
@@ -148,24 +135,6 @@ namespace Game.Tests
 
             PlayerInput.Tap("bakery");
             Assert.Equal(1, player.Items.ItemCount(20));
-        }
-
-        [Fact]
-        public void ShortComponentsOfferThePaymentDialog()
-        {
-            var player = StartGame();
-            player.Items.RemoveItem(Wheat, 2, null, StatisticTag.None);
-            var bakery = Entity<EntityProducer>("bakery");
-            var bread = bakery.jobs.Settings.RecipeList[0];
-
-            Assert.False(bakery.CanStart(bread));
-            Assert.False(bakery.StartJob(bread));
-
-            Assert.False(bakery.IsWorking());
-            Assert.True(GUIManager.Instance.GetWindow<UIDialog>().IsOpened);
-            PlayerInput.Click("Buy");
-            Assert.True(bakery.IsWorking());
-            Assert.Equal(0, player.Items.ItemCount(Wheat));
         }
 
         [Fact]

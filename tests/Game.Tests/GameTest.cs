@@ -10,6 +10,7 @@ using Start;
 using UnityEngine;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Game.Tests
 {

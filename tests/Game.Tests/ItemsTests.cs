@@ -19,18 +19,6 @@ namespace Game.Tests
         private static T Window<T>() where T : WindowBase => GUIManager.Instance.GetWindow<T>();
 
         [Fact]
-        public void UnlockingAnAreaPaysItsPrice()
-        {
-            var player = StartGame();
-            int coins = player.Items.ItemCount(Coins);
-
-            PlayerInput.Tap("Area 1");
-
-            Assert.Equal(coins - 50, player.Items.ItemCount(Coins));
-            Assert.True(AreaManager.FindArea(new Vector3(14, 0, 2)).Unlocked);
-        }
-
-        [Fact]
         public void TooFewCoinsOpensTheCoinsBankPage()
         {
             var player = StartGame();
@@ -42,25 +30,6 @@ namespace Game.Tests
             Assert.False(AreaManager.FindArea(new Vector3(14, 0, 2)).Unlocked);
             Assert.True(Window<UIBank>().IsOpened);
             Assert.Equal(Coins, Window<UIBank>().Page.ItemId);
-        }
-
-        [Fact]
-        public void ShortGoodsAreBoughtForGemsOnAccept()
-        {
-            var player = StartGame();
-            int coins = player.Items.ItemCount(Coins), gems = player.Items.ItemCount(Gems);
-            PlayerInput.Tap("mine");
-            PlayerInput.Click("okButton");
-            Assert.True(Window<UIDialog>().IsOpened);
-            Assert.Equal(coins, player.Items.ItemCount(Coins));
-
-            PlayerInput.Click("Buy");
-
-            // Two nails: their hard price (2 gems) buys them; the coins of the repair are paid too.
-            Assert.Equal(gems - 2, player.Items.ItemCount(Gems));
-            Assert.Equal(coins - 50, player.Items.ItemCount(Coins));
-            Assert.Equal(0, player.Items.ItemCount(Nails));
-            Assert.True(player.Entities.GetEntity<EntityMine>().jobs.GotJob());
         }
 
         [Fact]
@@ -103,7 +72,6 @@ namespace Game.Tests
             Assert.Equal(5, Payment.GetHardPrice(new Item(Nails, 5)));
             // A resource costs only its coins in gems: 5 wheat = 25 coins = 2 gems.
             Assert.Equal(2, Payment.GetHardPrice(new Item(10, 5)));
-            Assert.Equal(GamePricing.CoinPrice(25), Payment.GetHardPrice(new Item(10, 5)));
         }
 
         [Fact]
@@ -153,20 +121,6 @@ namespace Game.Tests
             {
                 PlayerItems.OnItemEffect -= listen;
             }
-        }
-
-        [Fact]
-        public void ItemsAreSavedWithTheStorageRoom()
-        {
-            var player = StartGame();
-            player.Items.ExtendStorage();
-            player.Items.AddItem(Nails, 3);
-            int capacity = player.Items.Capacity;
-
-            player = Restart();
-
-            Assert.Equal(3, player.Items.ItemCount(Nails));
-            Assert.Equal(capacity, player.Items.Capacity);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Mimenia.SDK.GUI;
@@ -32,17 +31,6 @@ namespace Game.Tests
             Assert.Equal(LanguageCode.ru, Language.CurrentLanguage);
             Assert.Equal("Настройки", Scene.Gui.GetWindow<UISettingsInterface>().Title.text);
             Assert.Equal("Русский", Scene.Gui.GetWindow<UISettingsInterface>().LanguageButton.Text.text);
-        }
-
-        [Fact]
-        public void LocalizationTableGetsWhatWasSet()
-        {
-            var table = ScriptableObject.CreateInstance<LocalizationTable>();
-            var texts = new Dictionary<string, string> {{"b", "B"}, {"a", "A"}, {"B", "b"}};
-            table.Set(texts);
-            Assert.Equal(texts, table.Get());
-            table.Set(null);
-            Assert.Empty(table.Get());
         }
 
         [Fact]

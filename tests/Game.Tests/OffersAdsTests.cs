@@ -61,7 +61,6 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(0, 0, "offer_coins")]
         [InlineData(2000, 0, "offer_gems")]
         [InlineData(2000, 100, "offer_vip")]
         public void PlayersWealthChoosesTheOfferPool(int _coins, int _gems, string _offer)

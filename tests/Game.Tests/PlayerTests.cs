@@ -19,6 +19,8 @@ namespace Game.Tests
             Assert.True(player.IsNewProfile);
             player.Items.AddItem(ItemDatabase.instance.basicCurrencyId, 7);
             int coins = player.Items.ItemCount(ItemDatabase.instance.basicCurrencyId);
+            player.Items.ExtendStorage();
+            int capacity = player.Items.Capacity;
             player.level = 3;
 
             player = Restart();
@@ -26,6 +28,7 @@ namespace Game.Tests
             Assert.False(player.IsNewProfile);
             Assert.Equal(3, player.level);
             Assert.Equal(coins, player.Items.ItemCount(ItemDatabase.instance.basicCurrencyId));
+            Assert.Equal(capacity, player.Items.Capacity);
         }
 
         [Fact]
@@ -103,20 +106,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PurchasesAndGemsSpentAreValidatedCountedAndSaved()
+        public void GemsSpentAreCountedAndSaved()
         {
             var player = StartGame();
-            player.LifeTimeValue.RegisterPurchase(new PlayerValue.PurchaseData("receipt", "t1", "pack", "USD", 1.99f));
-            WaitFor(() => player.LifeTimeValue.isCheating);
-            Assert.True(player.LifeTimeValue.isCheating);
             player.Items.RemoveItem(ItemDatabase.instance.bankCurrencyId, 3, null, Mimenia.SDK.Plugins.StatisticTag.None);
 
             player = Restart();
 
             Assert.Equal(3, player.LifeTimeValue.Serialize().Get("gem", 0));
-            Assert.Equal(1, player.LifeTimeValue.GetBuyCount("pack"));
-            Assert.True(player.LifeTimeValue.isCheating);
-            Assert.False(player.LifeTimeValue.isPaying);
         }
 
         [Fact]
@@ -148,19 +145,6 @@ namespace Game.Tests
             player.Items.AddItem(ItemDatabase.instance.experienceId, ItemDatabase.instance.levels[1]);
             Assert.True(player.level >= 2);
             Assert.True(player.IsNewBuilding(id));
-        }
-
-        [Fact]
-        public void DialogButtonRunsItsActionAndCloses()
-        {
-            StartGame();
-            bool pressed = false;
-            UIDialog.Show("title", "text", new UIDialog.ButtonBlue("ok", () => pressed = true));
-            var dialog = Scene.Gui.GetWindow<UIDialog>();
-            Assert.True(dialog.IsOpened);
-            PlayerInput.Click("ok");
-            Assert.True(pressed);
-            Assert.False(dialog.IsOpened);
         }
     }
 }

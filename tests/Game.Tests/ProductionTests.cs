@@ -62,6 +62,7 @@ namespace Game.Tests
             PlayerInput.Drag("bread bakery");
             Assert.True(DialogOpen);
             Assert.Contains("wheat x1", ScreenText.Show());
+            Assert.Single(Entity<EntityProducer>("bakery").jobs.GetJobs());
 
             PlayerInput.Click("Buy");
             Assert.Equal(2, Entity<EntityProducer>("bakery").jobs.GetJobs().Count);
@@ -141,9 +142,14 @@ namespace Game.Tests
             PlayerInput.Tap("mine");
             Assert.Contains("nails 2", ScreenText.Show());
             PlayerInput.Click("okButton");
-            // The nails are short: the payment dialog sells them.
+            // The nails are short: the payment dialog sells them, and nothing is paid before Buy.
+            Assert.True(DialogOpen);
+            Assert.Equal(200, Count("coins"));
             PlayerInput.Click("Buy");
+            // Their hard price (2 gems) buys the two nails; the coins of the repair are paid too.
             Assert.Equal(150, Count("coins"));
+            Assert.Equal(8, Count("gems"));
+            Assert.Equal(0, Count("nails"));
             EngineHost.Run(4f);
             Assert.True(mine.IsRepaired);
 

@@ -176,6 +176,12 @@ namespace Game.Tests
             // The purchase is recorded and validated (the server stand-in answers "not valid").
             WaitFor(() => player.LifeTimeValue.isCheating);
             Assert.Equal(1, player.LifeTimeValue.GetBuyCount("gems_small"));
+
+            // The record and the refusal are saved; a refused purchase does not make a paying player.
+            player = Restart();
+            Assert.Equal(1, player.LifeTimeValue.GetBuyCount("gems_small"));
+            Assert.True(player.LifeTimeValue.isCheating);
+            Assert.False(player.LifeTimeValue.isPaying);
         }
     }
 }
