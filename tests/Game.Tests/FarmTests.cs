@@ -52,7 +52,7 @@ namespace Game.Tests
             PlayerInput.Tap("farm_1");
             Assert.Contains(Object.FindObjectsOfType<DragItemPrefab>(), _i => _i.name == "wheat" && _i.GetComponentsInChildren<UnityEngine.UI.Text>().Any(_t => _t.text == "1"));
             PlayerInput.Tap("wheat");
-            Assert.True(GUIManager.Instance.GetWindow<UIItemHint>().IsOpened);
+            Assert.True(Scene.Gui.GetWindow<UIItemHint>().IsOpened);
 
             Plant("farm_1");
 

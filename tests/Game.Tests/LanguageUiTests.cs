@@ -3,7 +3,6 @@ using System.Reflection;
 using Mimenia.SDK.GUI;
 using Start;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
