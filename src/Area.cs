@@ -481,9 +481,9 @@ public class Area : MonoBehaviour
 		UnlockFinishTime = json != null ? JSONHelper.Get<long>(json, "t", 0L) : 0;
 		UnlockTimeCashed = json != null ? JSONHelper.Get<int>(json, "tc", 0) : 0;
 
-		// A timer that expired while the game was closed loads as unlocked, and no save entry at
-		// all reads as a finish time of 0, which also unlocks.
-		if (UnlockFinishTime < Clocks.time)
+		// An entry without a timer is an unlocked zone. A timer that expired while the game was
+		// closed stays locked here, so that DoUnlock completes it on load with its reward and event.
+		if (UnlockFinishTime <= 0)
 		{
 			Set(true, false);
 		}

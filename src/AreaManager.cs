@@ -168,12 +168,9 @@ public class AreaManager : PlayerStored
             return;
         foreach (Area area in Areas)
         {
-            // A timer that ran out while the game was closed: the zone has loaded open, its reward is due.
-            if (area.Unlocked && area.UnlockFinishTime > 0)
-            {
-                area.UnlockFinishTime = 0;
-                _player.Items.AddItems(area.Reward, gameObject, StatisticTag.SLOTBUY, ProcessMethod.NoCheck, DisplayType.Normal);
-            }
+            // A timer that ran out while the game was closed: the unlock and its reward are due.
+            if (!area.Unlocked && area.UnlockFinishTime > 0 && Clocks.time >= area.UnlockFinishTime)
+                area.DoUnlock();
             area.Apply(false);
         }
     }

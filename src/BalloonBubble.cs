@@ -30,13 +30,13 @@ public class BalloonBubble : Bubble
         // The int upper bound is exclusive, so indices 0..2 are picked and sprite needs three
         // entries.
         image.sprite = sprite[Random.Range(0, 3)];        
-        StopCoroutine(MoveUp());
-        StartCoroutine(MoveUp());
+        StopCoroutine("MoveUp");
+        StartCoroutine("MoveUp");
     }
 
     public void StopBaloon()
     {
-        StopCoroutine(MoveUp());
+        StopCoroutine("MoveUp");
         // Removes only this component, not the GameObject.
         Destroy(this);
     }

@@ -21,6 +21,7 @@ public class CarSpawner : MonoBehaviour
 
     private Coroutine routine;
     private bool isEnabled = true;
+    private System.Action<Player, bool> onBeforeLoad;
 
     [VectorPositioner]
     public Vector3 InPoint;
@@ -90,8 +91,15 @@ public class CarSpawner : MonoBehaviour
         EntityBase.OnEntityVisibility += OnVisible;
         // Visible targets are dropped before loading, since entities from the old state become
         // visibility events again.
-        Player.OnBeforeLoad += (_player, _b) => { Targets.Clear(); };
+        Player.OnBeforeLoad += onBeforeLoad = (_player, _b) => { Targets.Clear(); };
         Player.OnAfterLoaded += OnLoad;
+    }
+
+    private void OnDestroy()
+    {
+        EntityBase.OnEntityVisibility -= OnVisible;
+        Player.OnBeforeLoad -= onBeforeLoad;
+        Player.OnAfterLoaded -= OnLoad;
     }
 
     private void Clear()
@@ -111,7 +119,10 @@ public class CarSpawner : MonoBehaviour
         Clear();
         // Capacity is only a size hint; CurrentCount still limits how many cars spawn.
         Existing = new List<Unit>(CurrentCount + 5);
-        
+        // A disabled spawner starts its cars when it is enabled again.
+        if (!isEnabled)
+            return;
+
         StartCoroutine(InitCarSpawn());
         Respawn();
     }

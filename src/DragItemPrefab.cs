@@ -426,9 +426,9 @@ public class DragItemPrefab : ItemPrefab, IBeginDragHandler, IDragHandler, IEndD
 
 	private void StartTimerRoutine()
 	{
-		// No routine starts for an unset timer or one already in the past, so its end callback
-		// never runs in that case.
-		if (timerNext <= 0 || timerNext < Clocks.time)
+		// No routine starts for an unset timer; one already in the past ends on the routine's
+		// first check.
+		if (timerNext <= 0)
 			return;
 		
 		StopTimerRoutine();

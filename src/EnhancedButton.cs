@@ -44,9 +44,11 @@ public class EnhancedButton : MonoBehaviour,
 	{
 		image = GetComponent<Image>();
 		if (!image) return;
-		scaleTweener = GetComponent<TweenScale>() ?? gameObject.AddComponent<TweenScale>();
+		scaleTweener = GetComponent<TweenScale>();
+		if (!scaleTweener) scaleTweener = gameObject.AddComponent<TweenScale>();
 		scaleTweener.duration = duration;
-		colorTweener = GetComponent<TweenColor>() ?? gameObject.AddComponent<TweenColor>();
+		colorTweener = GetComponent<TweenColor>();
+		if (!colorTweener) colorTweener = gameObject.AddComponent<TweenColor>();
 		colorTweener.duration = duration;
 		images = new Image[] { GetComponent<Image>() };
 	}

@@ -125,7 +125,7 @@ public class EntityFarm : EntityProducer
         //Считаем только тратившиеся предметы
         Player.Items.EffectDelayBegin();
 
-        base.StartJob(_recipe);
+        bool started = base.StartJob(_recipe);
 
         var itemsStack = Player.Items.EffectDelayEnd();
         //Если предметы тратятся и их использовали, то вернем
@@ -134,7 +134,7 @@ public class EntityFarm : EntityProducer
             itemsStack.Stack.Add(new PlayerItems.OnItemUpdateStack(_recipe.Item.id, -1, ViewGameObject, DisplayType.Normal, false));
             Player.Items.EffectDelayExecute(itemsStack);
         }
-        return true;
+        return started;
     }
 
     /// <summary>

@@ -246,9 +246,8 @@ public class EntityWharf : EntityPort
                 StartWaitTimer();
             }
 
-            // This handler is added on every view enable, so repeated enables stack several
-            // handlers on OnShipReturn.
-            OnShipReturn += () =>
+            // Set, not added, on every view enable, so repeated enables keep a single handler.
+            OnShipReturn = () =>
             {
                 Generate();
                 // Generate clears NextArriveTime, so the inbound cooldown must be set after it,
@@ -317,6 +316,7 @@ public class EntityWharf : EntityPort
     protected override void OnViewDisable()
     {
         OnGotReward -= Ship.StopRewardEffect;
+        OnRequestComplete -= TryTakeReward;
         Ship = null;
 
         StopWaitTimer();

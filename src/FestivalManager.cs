@@ -86,6 +86,8 @@ public class FestivalManager : MonoBehaviour
     protected List<ItemFlagged> items;
 
     private Coroutine routine;
+    private Coroutine refreshRoutine;
+    private Action<Player> onLevelUp;
     private int closestHour;
     private bool isFirst = true;
 
@@ -464,7 +466,9 @@ public class FestivalManager : MonoBehaviour
         TryCall();
         // Uses Instance rather than this, so it depends on Awake having set it.
         closestHour = Clocks.GetClosestHour(Instance.RestockHours);
-        StartCoroutine(RefreshImport(closestHour));
+        if (refreshRoutine != null)
+            StopCoroutine(refreshRoutine);
+        refreshRoutine = StartCoroutine(RefreshImport(closestHour));
     }
 
 
@@ -490,7 +494,7 @@ public class FestivalManager : MonoBehaviour
         OnAvailable.Execute();
 
         Player.OnAfterLoaded += Player_OnAfterLoaded;
-        Player.OnLevelUp += _player =>
+        Player.OnLevelUp += onLevelUp = _player =>
         {
             // Only reaching exactly the festival level opens it; later level-ups do not
             // regenerate.
@@ -528,5 +532,7 @@ public class FestivalManager : MonoBehaviour
     {
         if (!string.IsNullOrEmpty(SaveKey))
             PlayerData.SerializationUnsubscribe(SaveKey);
+        Player.OnAfterLoaded -= Player_OnAfterLoaded;
+        Player.OnLevelUp -= onLevelUp;
     }
 }

@@ -37,6 +37,8 @@ public class UIClearableObject : UIFeedBase
     {
         if (_cleared)
         {
+            if (target is EntityClearable _obj)
+                _obj.OnClearEnd -= OnCleared;
             target = null;
             Close();
         }

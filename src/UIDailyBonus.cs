@@ -125,6 +125,6 @@ public class UIDailyBonus : WindowBase
 
     private void CollectAll()
     {
-        entityDaily.DoCollect();
+        entityDaily?.DoCollect();
     }
 }

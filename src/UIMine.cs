@@ -51,6 +51,8 @@ public class UIMine : UINeedItem
             coinLabel.text = value.Count.ToString();
             list.Remove(value);
         }
+        else
+            coinLabel.text = string.Empty;
 
         base.SetItems(list, pTag, pObj);
     }

@@ -36,7 +36,8 @@ public class UISubscribe : WindowBase
     /// </summary>
     protected override bool TryOpen()
     {
-        base.OnOpen();
+        if (!base.TryOpen())
+            return false;
         good = BankBundles.list.Find(vg => vg.Booster == BoosterType.Subscribtion);
         if (good == null)
             return false;

@@ -34,7 +34,7 @@ public sealed class WeakUnityObject<T> : WeakReference, IDisposable
   [CanBeNull]
   public static T Get(WeakUnityObject<T> _ref)
   {
-    return _ref == null ? null : _ref.Get();
+    return ReferenceEquals(_ref, null) ? null : _ref.Get();
   }
 
   public static bool Exists(WeakUnityObject<T> _ref)
@@ -161,7 +161,8 @@ public class DisposeableUnityObject<T> : IDisposable
     if (Ref == (T) null) return;
     // The destruction is passed to Clocks.Call, because finalizers run off the main thread where
     // engine calls are not allowed.
-    Mimenia.SDK.Tools.Clocks.Call(()=>GameObject.DestroyImmediate(Ref));
+    var obj = Ref;
+    Mimenia.SDK.Tools.Clocks.Call(()=>GameObject.DestroyImmediate(obj));
     Ref = null;
   }
 

@@ -92,9 +92,14 @@ namespace Game.Tests
             slot["ar"] = areas.ToJson();
             PlayerPrefs.SetString("data_0", slot.ToJson());
 
+            int unlocks = 0;
+            System.Action<Area> counter = _area => unlocks++;
+            Area.OnZoneUnlock += counter;
             player = StartGame();
+            Area.OnZoneUnlock -= counter;
 
             Assert.True(Zone(2).Unlocked);
+            Assert.Equal(1, unlocks);
             Assert.Equal(xp + 15, player.Items.ItemCount(Experience));
             // The reward is granted once.
             player = Restart();

@@ -118,6 +118,8 @@ namespace Game.Tests
         {
             var player = StartGame();
             var wharf = player.Entities.GetEntity<EntityWharf>();
+            // A view made again keeps one reward handler and one return handler
+            wharf.ViewObjectCreate();
             EngineHost.Run(5);
             Assert.True(wharf.IsTask);
             PlayerInput.Tap("wharf");
