@@ -60,6 +60,9 @@ namespace Game.Tests
         /// <summary> Starts the game as the start program does </summary>
         protected Player StartGame()
         {
+            // The subscription asset of the run before ends with it, as Unity disables it at quit.
+            if (VIP.Instance != null)
+                UnityEngine.Object.DestroyImmediate(VIP.Instance);
             return Scene.Build();
         }
 

@@ -163,14 +163,29 @@ namespace Game.Tests
         public void BoosterLevelAndTimerSurviveSaveAndLoad()
         {
             StandInStore.Paid = true;
-            Subscribe(StartGame());
+            var player = StartGame();
+            Subscribe(player);
+            var refill = VIP.GetBonusInfo<BonusItem>(VIP.BoosterType.Subscribtion);
+            player.Items.RemoveItem(refill.Item.id, 3, null, Mimenia.SDK.Plugins.StatisticTag.None);
 
-            Restart();
+            // The farm is left for 30 s: two seeds come back while away (at -30 s and -10 s), the next 10 s after the start.
+            Quit();
+            var slot = JsonObject.FromJson(PlayerPrefs.GetString("data_0"));
+            var data = JsonObject.FromJson(slot.Get("pd", string.Empty));
+            foreach (JsonObject bonus in data.Get<JsonObject>("bstr").Get<JsonArray>("bd"))
+                bonus["d"] = new JsonObject {{"t", Clocks.time - 30}};
+            slot["pd"] = data.ToJson();
+            PlayerPrefs.SetString("data_0", slot.ToJson());
+            player = StartGame();
             EngineHost.Step();
 
             Assert.Equal(1, VIP.BoosterGetLevel(VIP.BoosterType.Subscribtion));
             Assert.InRange(VIP.GetLeftTime(VIP.BoosterType.Subscribtion), 1, (long) StandInStore.SubscriptionPeriod);
-            Assert.True(VIP.GetBonusInfo<BonusItem>(VIP.BoosterType.Subscribtion).IsActive);
+            refill = VIP.GetBonusInfo<BonusItem>(VIP.BoosterType.Subscribtion);
+            Assert.True(refill.IsActive);
+            Assert.Equal(refill.MaxCount - 1, player.Items.ItemCount(refill.Item.id));
+            EngineHost.Run(11f);
+            Assert.Equal(refill.MaxCount, player.Items.ItemCount(refill.Item.id));
         }
 
         [Fact]

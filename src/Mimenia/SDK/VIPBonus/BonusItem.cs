@@ -62,6 +62,8 @@ namespace Mimenia.SDK.VIPBonus
                     }
                     if (Clocks.time >= NextTimer)
                         newCount = Mathf.Min(MaxCount - count, 1 + Mathf.FloorToInt((float)(Clocks.time - NextTimer) / Cooldown));
+                    // The granted refills are spent from the timer, so the next one keeps the time already waited.
+                    NextTimer += (long)newCount * Cooldown;
                 }
                 Player.Current.Items.AddItem(Item.id, newCount, tag: StatisticTag.GameReward);
                 Debug.Log($"Added {newCount} items on load");
