@@ -189,6 +189,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EachProfileLoadRaisesTheSavedBoosterAsOftenAsTheFirst()
+        {
+            StandInStore.Paid = true;
+            Subscribe(StartGame());
+            int raised = 0;
+            VIP.OnVIPBoosterActiveChanged += (_type, _isActive, _isStoreLoad) => raised += _isStoreLoad ? 1 : 0;
+
+            // Each load asks the store again, and the store's answer raises the saved booster.
+            var player = Restart();
+            int once = raised;
+            Assert.NotEqual(0, once);
+            // A start after the asset of the run before is disabled, then a load again in the session (as after Fix or a cloud load)
+            player = Restart();
+            player.Load();
+            EngineHost.Run(1f);
+            Assert.Equal(3 * once, raised);
+        }
+
+        [Fact]
         public void PaidBankBundleGrantsItsContentsAndRegistersThePurchase()
         {
             StandInStore.Paid = true;

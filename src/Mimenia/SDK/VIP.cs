@@ -86,6 +86,7 @@ namespace Mimenia.SDK
             Player.OnBeforeLoad -= DisableAll;
             Player.OnLoaded -= EnableAll;
             PlayerData.SerializationUnsubscribe("bstr");
+            IAPWrapper.OnLoaded -= OnIapLoaded;
         }
 
         /// <summary> Покупка бустера </summary>
@@ -396,6 +397,7 @@ namespace Mimenia.SDK
                     boosterTimers[index] = array[index].Cast(0L);
                 }
                 // Timers are rearmed only after IAP loads, as expiry checks query the store.
+                IAPWrapper.OnLoaded -= OnIapLoaded;
                 IAPWrapper.OnLoaded += OnIapLoaded;
             }
             saveData.Clear();
