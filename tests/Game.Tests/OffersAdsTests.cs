@@ -133,5 +133,19 @@ namespace Game.Tests
             EngineHost.Run(30f);
             Assert.True(AdsMimenia.RewardVideoReady());
         }
+
+        [Fact]
+        public void AShowBeforeTheNextVideoHasLoadedTellsItsCallerOfTheFailure()
+        {
+            StartGame();
+            EngineHost.Run(6f);
+            AdsMimenia.ShowRewardVideo(null, "test");
+            bool? shown = null;
+
+            AdsMimenia.ShowRewardVideo(_ok => shown = _ok, "test");
+            EngineHost.Step();
+
+            Assert.False(shown);
+        }
     }
 }

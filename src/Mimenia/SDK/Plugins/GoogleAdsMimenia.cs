@@ -63,7 +63,9 @@ namespace Mimenia.SDK.Plugins
 
 		void OnDestroy()
 		{
-			unSubscibeEvents();
+			// A copy removed in Awake never subscribed.
+			if(rewardBasedVideo != null)
+				unSubscibeEvents();
 		}
 
 		void SubscribeEvents()
@@ -130,9 +132,9 @@ namespace Mimenia.SDK.Plugins
 		protected override void showRewardVideo(onAdsShowCompleteFull pOnAdsShowComplete, string _actionID)
 		{
 			base.showRewardVideo(pOnAdsShowComplete, _actionID);
+			OnAdsShowComplete =pOnAdsShowComplete;
 			if(rewardBasedVideo.IsLoaded())
 			{
-				OnAdsShowComplete =pOnAdsShowComplete;
 				rewardBasedVideo.Show();
 				return;
 			}
@@ -184,7 +186,7 @@ namespace Mimenia.SDK.Plugins
 
 		void HandleRewardBasedVideoLeftApplication(object sender, EventArgs args)
 		{
-			HandleShowResult(false, args.ToString(), 0D);
+			// A tap on the ad leaves the game while the show goes on; its reward or close ends it.
 		} 
 #endregion
 		#region Serialization
