@@ -188,7 +188,9 @@ namespace Mimenia.SDK.BannerRouter
             while (!task.IsCompleted) { yield return null; }
             yield return null;
 
-            files.DeleteInactual();
+            // A table that failed to parse drops nothing from the cache.
+            if (!task.IsFaulted)
+                files.DeleteInactual();
             yield return null;
 
             StartCoroutine(ValidateConfigRoutine());
@@ -267,7 +269,7 @@ namespace Mimenia.SDK.BannerRouter
         {
             while (true)
             {
-                var request = UnityEngine.Networking.UnityWebRequest.Get(ServerAddress);
+                using var request = UnityEngine.Networking.UnityWebRequest.Get(ServerAddress);
 
                 yield return request.SendWebRequest();
 
@@ -698,7 +700,7 @@ namespace Mimenia.SDK.BannerRouter
 
         public void ShowBannerQueued()
         {
-            if (GUIManager.Instance.AnyWindowsOpened(false, false, false, true))
+            if (!GUIManager.Instance.AnyWindowsOpened(false, false, false, true))
             {
                 ShowBanner();
             }

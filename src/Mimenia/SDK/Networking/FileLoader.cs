@@ -172,7 +172,7 @@ namespace Mimenia.SDK.Networking
                 isLoading = false;
                 if (onUpdateComplete != null)
                 {
-                    onUpdateComplete.Invoke(needUpdate?.Count == 0);
+                    onUpdateComplete.Invoke(Files.TrueForAll(_file => _file.IsLoaded));
                 }
 
                 // The chain starts again, so files still not IsLoaded, including failed ones, are
