@@ -1118,7 +1118,7 @@ namespace Mimenia.SDK
             }
 
             // Forced saves skip the CanSave handlers, including the short block kept in
-            // saveTimeout after a load.
+            // saveTimeout after a save.
             if (!_forced && CanSave != null)
             {
                 bool canSave = true;

@@ -80,8 +80,8 @@ namespace Mimenia.SDK.Entities
             {
                 { "i", ID }
             };
-            // A count of zero or less is not written; on load a missing count becomes 1.
-            if (Count > 0)
+            // A negative count is not written; on load a missing count becomes 1.
+            if (Count >= 0)
             {
                 json.Add("c", Count);
             }
@@ -92,7 +92,7 @@ namespace Mimenia.SDK.Entities
         {
             ID = _data.Get("i", -1);
             Count = _data.Get("c", -1);
-            // Missing or negative counts load as 1, so a saved 0 also comes back as 1.
+            // Missing or negative counts load as 1.
             if (Count < 0)
             {
                 Count = 1;
