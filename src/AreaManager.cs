@@ -3,7 +3,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Plugins;
 using Pathfinding;
 using UnityEngine;
 
