@@ -42,9 +42,9 @@ public class FestivalManager : MonoBehaviour
 
         public override JsonObject Serialize()
         {
-            JsonObject obj = base.Serialize();
-            obj["b"] = IsBought;
-            return obj;
+            JsonObject json = base.Serialize();
+            json["b"] = IsBought;
+            return json;
         }
     }
 
@@ -380,9 +380,9 @@ public class FestivalManager : MonoBehaviour
         // Nothing is saved for other players or before the festival level.
         if (!_player.IsCurrent() || _player.level < Level)
             return null;
-        JsonObject obj = new JsonObject();
+        JsonObject json = new JsonObject();
         if (NextAvailable > Clocks.DateTimeNow)
-            obj["t"] = NextAvailable.ToBinary();
+            json["t"] = NextAvailable.ToBinary();
         // A restock hour reached during play regenerates the list before it is saved.
         foreach (int t in RestockHours)
         {
@@ -394,23 +394,23 @@ public class FestivalManager : MonoBehaviour
         }
         if (items != null && items.Count > 0)
         {
-            JsonArray array = new JsonArray(items.Count);
+            JsonArray savedItems = new JsonArray(items.Count);
             foreach (Item item in items)
-                array.Add(item.Serialize());
-            obj["g"] = array;
+                savedItems.Add(item.Serialize());
+            json["g"] = savedItems;
         }
-        obj["r"] = RewardCount;
+        json["r"] = RewardCount;
 
-        JsonArray array1 = new JsonArray(itemsSelling.Count);
+        JsonArray sellingIds = new JsonArray(itemsSelling.Count);
         foreach (ItemData i in itemsSelling)
-            array1.Add(i.id);
-        obj["rl"] = array1;
+            sellingIds.Add(i.id);
+        json["rl"] = sellingIds;
         // Only written once the first list was made; its presence alone sets isFirst to false on
         // load.
         if (!isFirst)
-            obj["isfirst"] = isFirst;
+            json["isfirst"] = isFirst;
 
-        return obj;
+        return json;
     }
 
     private void OnDeserialize(Player _player, JsonObject _jsonObject)
@@ -444,9 +444,9 @@ public class FestivalManager : MonoBehaviour
         if (!clear && _jsonObject != null)
         {
             Items.Clear();
-            JsonArray pair = _jsonObject.Get<JsonArray>("g", null);
-            if (pair != null)
-                foreach (JsonObject item in pair)
+            JsonArray savedItems = _jsonObject.Get<JsonArray>("g", null);
+            if (savedItems != null)
+                foreach (JsonObject item in savedItems)
                     Items.Add(new ItemFlagged(item));
 
         }
@@ -455,13 +455,13 @@ public class FestivalManager : MonoBehaviour
         // Reads from _jsonObject even when it is null, after the branch above allowed that case.
         RewardCount = _jsonObject.Get("r", 0);
 
-        JsonArray pair1 = _jsonObject.Get<JsonArray>("rl", null);
-        if (pair1 != null)
-            foreach (object o in pair1)
+        JsonArray sellingIds = _jsonObject.Get<JsonArray>("rl", null);
+        if (sellingIds != null)
+            foreach (object o in sellingIds)
             {
-                ItemData currency = ItemDatabase.instance[o.Cast(-1)];
-                if (currency)
-                    itemsSelling.Add(currency);
+                ItemData itemData = ItemDatabase.instance[o.Cast(-1)];
+                if (itemData)
+                    itemsSelling.Add(itemData);
             }
         TryCall();
         // Uses Instance rather than this, so it depends on Awake having set it.
@@ -506,7 +506,7 @@ public class FestivalManager : MonoBehaviour
         };
     }
 
-    private void Player_OnAfterLoaded(Player arg1, bool arg2)
+    private void Player_OnAfterLoaded(Player _player, bool _firstLoad)
     {
         festival = Player.Current.Entities.GetEntity<EntityFestival>();
         if (festival == null)
