@@ -339,29 +339,29 @@ public class FestivalManager : MonoBehaviour
         }
         else
         {
-            ItemData itm = (ItemData)ItemDatabase.instance.getByCategory(ItemCategory.Offers)
-                                                 .FindAll(item => ((ItemData)item).Level <= Player.Current.level)
+            ItemData offer = ItemDatabase.instance.getByCategory(ItemCategory.Offers)
+                                                 .FindAll(item => item.Level <= Player.Current.level)
                                                  .GetRandom();
-            if (itm != null)
-                AddItem(new ItemFlagged(itm, 1));
+            if (offer != null)
+                AddItem(new ItemFlagged(offer, 1));
         }
-        List<Item> items = new List<Item>(ItemDatabase.instance.entries.Count);
+        List<Item> candidates = new List<Item>(ItemDatabase.instance.entries.Count);
 
-        foreach (ItemData serverCurrency in ItemDatabase.instance.entries)
+        foreach (ItemData itemData in ItemDatabase.instance.entries)
         {
-            int sell = GetSellCount(serverCurrency);
+            int sell = GetSellCount(itemData);
             // Tools are excluded from the random fill even though GetSellCount allows one.
-            if (sell > 0 && serverCurrency.Category != ItemCategory.Tool)
-                items.Add(new Item(serverCurrency, sell));
+            if (sell > 0 && itemData.Category != ItemCategory.Tool)
+                candidates.Add(new Item(itemData, sell));
         }
 
         while (Items.Count < SellItemsCount)
         {
-            Item rand = items.GetRandom();
+            Item rand = candidates.GetRandom();
             if (rand == null)
                 break;
             // Removing the pick keeps the same good from filling two slots.
-            items.Remove(rand);
+            candidates.Remove(rand);
             if (!AddItem(new ItemFlagged(rand)))
                 break;
         }
