@@ -119,7 +119,7 @@ public class EntityWharf : EntityPort
         Item exp = new Item(Player.Items.Experience.id);
         foreach (EntityPort.Request request in Requests)
         {
-            if (request != null) exp += (int)request.ExpReward;
+            if (request != null) exp += request.ExpReward;
         }
         itemsSum.Add(exp);
         Player.Items.AddItems(itemsSum, Ship.gameObject, StatisticTag.RECIPE, ProcessMethod.NoCheck, DisplayType.Drop);
@@ -260,31 +260,31 @@ public class EntityWharf : EntityPort
         OnRequestComplete += TryTakeReward;
     }
 
-    void TryTakeReward(EntityPort.Request obj)
+    void TryTakeReward(EntityPort.Request _request)
     {
         if (IsAllCompleted())
         {
             // Merges rewards by item id so each item shows once in the dialog with its summed
             // count.
-            Dictionary<int, Item> itemHashSet = new Dictionary<int, Item>();
+            Dictionary<int, Item> rewardsById = new Dictionary<int, Item>();
             foreach (var request in Requests)
             {
                 foreach (Item item in request.Rewards)
                 {
-                    if (itemHashSet.ContainsKey(item.id))
+                    if (rewardsById.ContainsKey(item.id))
                     {
-                        Item it = itemHashSet[item.id];
+                        Item it = rewardsById[item.id];
                         it.Count += item.Count;
                     }
                     else
                     {
-                        itemHashSet[item.id] = new Item(item);
+                        rewardsById[item.id] = new Item(item);
                     }
                 }
             }
 
             var items= new List<Item>();
-            items.AddRange(itemHashSet.Values);
+            items.AddRange(rewardsById.Values);
 
             // Effects are held back and only played when the player presses the collect button.
             Player.Current.Items.EffectDelayBegin();
