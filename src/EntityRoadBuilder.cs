@@ -29,9 +29,9 @@ public class EntityRoadBuilder : Mimenia.SDK.Entities.EntityBase
     /// </summary>
     public static EntityRoadBuilder CreateDraggable(EntityData _entity)
     {
-        var db = EntityDatabase.instance.GetByBehaviour<EntityRoadBuilder>();
+        var roadBuilders = EntityDatabase.instance.GetByBehaviour<EntityRoadBuilder>();
 
-        if (db == null || db.Count == 0)
+        if (roadBuilders == null || roadBuilders.Count == 0)
         {
             Debug.LogError("Can't find object with EntityRoadBuilder behaviour in the database!");
             return null;
@@ -41,7 +41,7 @@ public class EntityRoadBuilder : Mimenia.SDK.Entities.EntityBase
 
         // The last database entry with the same name wins; with no match buildableEntity stays
         // null and the cast and settings lookup below fail.
-        foreach (var entry in db)
+        foreach (var entry in roadBuilders)
         {
             if (entry.name == _entity.name)
                 buildableEntity = entry;
@@ -49,24 +49,24 @@ public class EntityRoadBuilder : Mimenia.SDK.Entities.EntityBase
 
         var entityData = (EntityData)buildableEntity;
 
-        var cp = GameCamera.instance.ScreenPointToNavCoord();
-        cp = Map.SnapToNavGrid(cp, entityData.GetSettings<Mimenia.SDK.Entities.ComponentMapObjectSettings>().Size.Ceil());
+        var position = GameCamera.instance.ScreenPointToNavCoord();
+        position = Map.SnapToNavGrid(position, entityData.GetSettings<Mimenia.SDK.Entities.ComponentMapObjectSettings>().Size.Ceil());
 
-        var go = (EntityRoadBuilder)Mimenia.SDK.Entities.EntityBase.Create(entityData, cp);
-        go.ApplyEntity(_entity);
-        var ev = go.ViewObjectCreate(_entity);
-        var movingHouse = ev.GetComponent<MapObject>();
-        movingHouse.StartDrag(() =>
+        var builder = (EntityRoadBuilder)Mimenia.SDK.Entities.EntityBase.Create(entityData, position);
+        builder.ApplyEntity(_entity);
+        var view = builder.ViewObjectCreate(_entity);
+        var mapObject = view.GetComponent<MapObject>();
+        mapObject.StartDrag(() =>
         {
-            go.BuildRoad();
+            builder.BuildRoad();
         }, () =>
         {
-            go.Destroy();
+            builder.Destroy();
         });
 
         // OnPlaced fires as soon as dragging begins, not when the drag is confirmed.
-        go.OnPlaced.Execute();
-        return go;
+        builder.OnPlaced.Execute();
+        return builder;
     }
 
     public void ApplyEntity(EntityData _entity)
@@ -90,7 +90,7 @@ public class EntityRoadBuilder : Mimenia.SDK.Entities.EntityBase
             // The drag logic is given the road's own entity data in place of the data passed to
             // the node check.
             if (logic != null)
-                GetData<Mimenia.SDK.Entities.ComponentMapObjectData>().IsNodeAvailable = (_o, _data, _arg3) => logic(_o, Entity, _arg3);
+                GetData<Mimenia.SDK.Entities.ComponentMapObjectData>().IsNodeAvailable = (_node, _data, _mapObject) => logic(_node, Entity, _mapObject);
         }
     }
 
