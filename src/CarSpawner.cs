@@ -91,7 +91,7 @@ public class CarSpawner : MonoBehaviour
         EntityBase.OnEntityVisibility += OnVisible;
         // Visible targets are dropped before loading, since entities from the old state become
         // visibility events again.
-        Player.OnBeforeLoad += onBeforeLoad = (_player, _b) => { Targets.Clear(); };
+        Player.OnBeforeLoad += onBeforeLoad = (_player, _firstLoad) => { Targets.Clear(); };
         Player.OnAfterLoaded += OnLoad;
     }
 
@@ -114,7 +114,7 @@ public class CarSpawner : MonoBehaviour
         Existing.Clear();
     }
 
-    private void OnLoad(Player _player, bool _b)
+    private void OnLoad(Player _player, bool _firstLoad)
     {
         Clear();
         // Capacity is only a size hint; CurrentCount still limits how many cars spawn.
@@ -156,14 +156,14 @@ public class CarSpawner : MonoBehaviour
     /// <summary>
     /// Only visible entities of the listed categories become car destinations.
     /// </summary>
-    private void OnVisible(EntityView _entityView, bool _b)
+    private void OnVisible(EntityView _entityView, bool _isVisible)
     {
         if (PossibleTargets.IndexOf(_entityView.Entity.EntityData.Category) < 0)
         {
             return;
         }
 
-        if (_b) Targets.Add(_entityView);
+        if (_isVisible) Targets.Add(_entityView);
         else Targets.Remove(_entityView);
     }
 
