@@ -10,7 +10,7 @@ using Mimenia.SDK.Plugins;
 [HideEntities]
 public class EntityClearable : EntityBase
 {
-    private ClearableObject obj;
+    private ClearableObject clearableObject;
 
     public ItemLight[] GiveOnClear = new ItemLight[0];
     public ItemLight[] SpawnOnClear = new ItemLight[0];
@@ -19,8 +19,8 @@ public class EntityClearable : EntityBase
 
     public void ClearingBegin()
     {
-        if (obj != null)
-            obj.ClearingBegin();
+        if (clearableObject != null)
+            clearableObject.ClearingBegin();
     }
 
     /// <summary>
@@ -28,28 +28,28 @@ public class EntityClearable : EntityBase
     /// </summary>
     public bool ClearingEnd()
     {
-        if (obj != null)
-            return obj.ClearingEnd();
+        if (clearableObject != null)
+            return clearableObject.ClearingEnd();
 
         return false;
     }
 
     protected override void OnViewEnable()
     {
-        obj = GetViewComponent<ClearableObject>();
+        clearableObject = GetViewComponent<ClearableObject>();
 
-        if (obj != null)
-            obj.OnClearEnd += DestroyOnClear;
+        if (clearableObject != null)
+            clearableObject.OnClearEnd += DestroyOnClear;
 
     }
 
-    private void DestroyOnClear(bool _b)
+    private void DestroyOnClear(bool _cleared)
     {
         // Forwarded for both outcomes and before any reward, so listeners also hear about clears
         // that fell short.
-        OnClearEnd.Execute(_b);
+        OnClearEnd.Execute(_cleared);
 
-        if (_b)
+        if (_cleared)
         {
             Player.Items.AddItems(ItemLight.AsItems(GiveOnClear), ViewGameObject, StatisticTag.DESTROY,  ProcessMethod.NoCheck, DisplayType.Normal);
             
@@ -69,17 +69,17 @@ public class EntityClearable : EntityBase
             }
             
             // The view object is destroyed after 3 seconds, and the entity itself right away.
-            Destroy(obj.gameObject, 3);
+            Destroy(clearableObject.gameObject, 3);
             Destroy(false, false);
         }
     }
 
     protected override void OnViewDisable()
     {
-        if (obj != null)
-            obj.OnClearEnd -= DestroyOnClear;
+        if (clearableObject != null)
+            clearableObject.OnClearEnd -= DestroyOnClear;
         
         // Dropped so that ClearingBegin and ClearingEnd do nothing while no view is enabled.
-        obj = null;
+        clearableObject = null;
     }
 }
