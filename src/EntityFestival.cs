@@ -22,7 +22,7 @@ public class EntityFestival : EntityBase
         Map = GetData<ComponentMapObjectData>();
 
         if (Map != null)
-            Map.OnSelectFirst += _b =>
+            Map.OnSelectFirst += _isClickable =>
             {
                 // Selecting the festival collects the coins only after the wait ends; returning
                 // true marks the select as handled.

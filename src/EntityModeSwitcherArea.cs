@@ -27,8 +27,8 @@ public class EntityModeSwitcherArea : MonoBehaviour
         if (Area != null) this.Area.OnUnlocked -= OnUnlock;
     }
 
-    void OnUnlock(bool _b)
+    void OnUnlock(bool _unlocked)
     {
-        Switcher.Mode = _b ? SwitchType.ON : SwitchType.OFF;
+        Switcher.Mode = _unlocked ? SwitchType.ON : SwitchType.OFF;
     }
 }

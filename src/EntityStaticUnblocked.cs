@@ -17,11 +17,11 @@ public class EntityStaticUnblocked : EntityStatic
                 return;
             
             Map.IsClickableSet(this, requiredOnFinalSelection: true);
-            Map.OnSelectFirst += (_b) => {                
+            Map.OnSelectFirst += (_isClickable) => {                
                 // Shows the unlock level and returns true while the area is locked for the
                 // player's level, or whenever the flag is false.
-                if((Player.level < area.Level && !area.Unlocked) || !_b){
-                    SoaringText.instance.Init((int)area.Level);
+                if((Player.level < area.Level && !area.Unlocked) || !_isClickable){
+                    SoaringText.instance.Init(area.Level);
                     return true;
                 }
                 return false;                
