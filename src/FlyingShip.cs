@@ -56,9 +56,9 @@ public class FlyingShip : Vehicle, IEntityView,  IClickable
         Player.OnAfterLoaded -= PlayerOnOnAfterLoaded;
     }
 
-    private void PlayerOnOnAfterLoaded(Player player, bool b)
+    private void PlayerOnOnAfterLoaded(Player player, bool firstLoad)
     {
-        if (b)
+        if (firstLoad)
         {
             // Runs Start again after a load so the reward effect is reset to stopped.
             Start();
