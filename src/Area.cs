@@ -286,14 +286,14 @@ public class Area : MonoBehaviour
 		{
 			EntityBase ent = entities.GetEntityByID(entId);
 			if (ent == null) continue;
-			var md = ent.GetData<ComponentMapObjectData>();
+			var mapData = ent.GetData<ComponentMapObjectData>();
 
-			if (md != null)
+			if (mapData != null)
 			{
-				md.IsClickableSet(_area, doUnlock, 1);
+				mapData.IsClickableSet(_area, doUnlock, 1);
 				// Objects in a Frozen zone are made undraggable here, and nothing in this method
 				// sets them back.
-				if (_area.Mode == AreaMode.Frozen) md.IsDraggable = false;
+				if (_area.Mode == AreaMode.Frozen) mapData.IsDraggable = false;
 			}
 		}
 	}
@@ -512,13 +512,13 @@ public class Area : MonoBehaviour
 
 	void GetNodes()
 	{
-		AstarPath scan = AstarPath.active;
-		GridGraph gg = scan.astarData.gridGraph;
+		AstarPath astar = AstarPath.active;
+		GridGraph gridGraph = astar.astarData.gridGraph;
 
 		nodes = new List<GridNode>(nodesSerialized.Length);
-		foreach (int index in nodesSerialized)
+		foreach (int nodeIndex in nodesSerialized)
 		{
-			nodes.Add(gg.nodes[index]);
+			nodes.Add(gridGraph.nodes[nodeIndex]);
 		}
 	}
 
@@ -673,17 +673,17 @@ public class Area : MonoBehaviour
 		foreach (Area area in _areas)
 		{
 			if (area == this || area.Mode == AreaMode.Blocker) continue;
-			Bounds? i = ZoneBorder.GetIntersect(area.ZoneBorder);
-			if (i.HasValue)
+			Bounds? intersect = ZoneBorder.GetIntersect(area.ZoneBorder);
+			if (intersect.HasValue)
 			{
 				// Zones that meet only at a corner give an intersection that is flat in both x and
 				// z and are skipped; an edge contact such as 0 × 10 still counts.
-				if (Math.Abs(i.Value.size.x) < 0.001f && Math.Abs(i.Value.size.z) < 0.001f)
+				if (Math.Abs(intersect.Value.size.x) < 0.001f && Math.Abs(intersect.Value.size.z) < 0.001f)
 				{
 					continue;
 				}
 
-				neightbours.Add(new NeightbourInfo(area, i.Value));
+				neightbours.Add(new NeightbourInfo(area, intersect.Value));
 			}
 		}
 
@@ -760,21 +760,21 @@ public class Area : MonoBehaviour
 		}
 
 		Bounds bOther = _area.ZoneBorder;
-		Bounds? i = ZoneBorder.GetIntersect(bOther);
-		if (!i.HasValue)
+		Bounds? intersect = ZoneBorder.GetIntersect(bOther);
+		if (!intersect.HasValue)
 		{
 			return;
 		}
 
-		if (i.Value.size.x > 0 && i.Value.size.z > 0)
+		if (intersect.Value.size.x > 0 && intersect.Value.size.z > 0)
 		{
 			Gizmos.color = Color.red;
-			Gizmos.DrawCube(i.Value.center, i.Value.size.SetY(1));
+			Gizmos.DrawCube(intersect.Value.center, intersect.Value.size.SetY(1));
 		}
 		else
 		{
 			Gizmos.color = new Color(0, 0, 1, 0.5f);
-			Gizmos.DrawCube(i.Value.center, i.Value.size.SetY(1));
+			Gizmos.DrawCube(intersect.Value.center, intersect.Value.size.SetY(1));
 		}
 	}
 
