@@ -229,8 +229,8 @@ public class ItemPrefab : GUIItem, IPointerDownHandler, IPointerUpHandler
     {
         // Once needed + owned reaches 200, only the needed number is shown. For example, needed
         // 150 and owned 60 shows "150". Needed 5 and owned 3 shows "3/5" in BadColor.
-        bool equal = _needed + _owned >= 200;
-        Init(_entryData, _owned >= _needed ? GoodColor : BadColor, !equal ? string.Format("{0}/{1}", _owned, _needed) : _needed.ToString(), _isActive);
+        bool showNeededOnly = _needed + _owned >= 200;
+        Init(_entryData, _owned >= _needed ? GoodColor : BadColor, !showNeededOnly ? string.Format("{0}/{1}", _owned, _needed) : _needed.ToString(), _isActive);
     }
 
     public void Init(Item _item, bool _showWithOwnedCount = false, bool _isActive = true)
@@ -315,7 +315,7 @@ public class ItemPrefab : GUIItem, IPointerDownHandler, IPointerUpHandler
                 // Items only get a hint when their category is above Resource (plain goods).
                 if (iData.Category > ItemCategory.Resource)
                 {
-                    GUIManager.Instance.GetWindow<UIItemHint>().Init((ItemData)Entry, transform);
+                    GUIManager.Instance.GetWindow<UIItemHint>().Init(iData, transform);
                 }
                 break;
         }
