@@ -110,7 +110,7 @@ public class EntityFarmView : MonoBehaviour, IEntityView
 	{
         // Maps the remaining timer onto stage 0..2. With Length 90: Timer 90 gives 2-2=0, Timer 45
         // gives 2-1=1, Timer 1 gives 2. Timer above Length can go negative.
-        int index = 2 - (int)(3f * (_entityJob.Timer - 1) / (float)_entityJob.Length);
+        int index = 2 - (int)(3f * (_entityJob.Timer - 1) / _entityJob.Length);
         
         // Skips replaying the same state every update tick, which would restart its animation.
         if(index == indexPrevious)
