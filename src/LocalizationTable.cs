@@ -19,15 +19,15 @@ public class LocalizationTable : ScriptableObject
     /// </summary>
     public Dictionary<string, string> Get()
     {
-        Dictionary<string, string> list = new Dictionary<string, string>(tableList.Length);
+        Dictionary<string, string> translations = new Dictionary<string, string>(tableList.Length);
         // Walks backwards; with unique keys the order does not affect the result.
         for (int i = tableList.Length - 1; i >= 0; i--)
         {
             Translation translation = tableList[i];
-            list.Add(translation.Key, translation.Value);
+            translations.Add(translation.Key, translation.Value);
         }
 
-        return list;
+        return translations;
     }
 
     /// <summary>
