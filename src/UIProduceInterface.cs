@@ -183,14 +183,14 @@ public class UIProduceInterface : UIFeedBase
 	{
 		// A next target is picked only when any current target is within a distance of 10 of the
 		// camera pivot and still matches the condition.
-		foreach (ComponentJobQueueData target in targetJobs)
+		foreach (ComponentJobQueueData job in targetJobs)
 		{
-			if (_condition(target.Entity))
+			if (_condition(job.Entity))
 			{
-				EntityBase target2 = GameCamera.instance.FindNearest<EntityBase>(targets, _condition);
-				MapObject mapObject = target2.GetData<ComponentMapObjectData>().mapObject;
+				EntityBase nearest = GameCamera.instance.FindNearest<EntityBase>(targets, _condition);
+				MapObject mapObject = nearest.GetData<ComponentMapObjectData>().mapObject;
 
-				SwitchFirstTarget(target2);
+				SwitchFirstTarget(nearest);
 				SelectionHighlight.instance.ShowHighlight(mapObject, false);
 				GameCamera.instance.Show(mapObject, null, 0f);
 				ShowPanelAndItems();
