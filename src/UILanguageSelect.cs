@@ -47,12 +47,12 @@ public class UILanguageSelect : WindowBase
                 continue;
             }
 
-            UILanguageSelectButton componentInChildren = Options.GetItem<UILanguageSelectButton>();
-            componentInChildren.Init(LanguageNames[i]);
+            UILanguageSelectButton button = Options.GetItem<UILanguageSelectButton>();
+            button.Init(LanguageNames[i]);
             // Copied into a local so each listener captures its own code rather than the loop
             // entry.
             LanguageCode code = LanguageNames[i].Code;
-            componentInChildren.Button.onClick.AddListener(() => { Language.SwitchLanguage(code); });
+            button.Button.onClick.AddListener(() => { Language.SwitchLanguage(code); });
         }
     }
 
