@@ -223,15 +223,15 @@ public class UIFeedAnimalInterface : UIFeedBase
             return true;
         }
 
-        var fakeItems = new System.Collections.Generic.List<Mimenia.SDK.Items.Item>(entityComponent.GetDrop().Length);
+        var drops = new System.Collections.Generic.List<Mimenia.SDK.Items.Item>(entityComponent.GetDrop().Length);
 
         foreach (var drop in entityComponent.GetDrop())
         {
-            fakeItems.Add(drop);
+            drops.Add(drop);
         }
 
         // If the drops cannot all be claimed, the storage window asks for room for them.
-        UIStorage.Extend(fakeItems);
+        UIStorage.Extend(drops);
 
         return false;
     }
