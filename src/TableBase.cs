@@ -12,17 +12,17 @@ public class TableBase : MonoBehaviour
             return new ItemPrice[0];
         }
         string[] split = cell.Split(new char[] { ',' });
-        ItemPrice[] retArray = new ItemPrice[split.Length];
+        ItemPrice[] prices = new ItemPrice[split.Length];
         int count = 0;
         foreach (string set in split)
         {
-            string[] items = set.Trim().Split(new char[] { ':' });
+            string[] parts = set.Trim().Split(new char[] { ':' });
             // Each entry needs one colon with an integer after it, such as "wood:3"; a missing
             // colon or non-number throws.
-            retArray[count] = new ItemPrice(items[0], int.Parse(items[1]));
+            prices[count] = new ItemPrice(parts[0], int.Parse(parts[1]));
             ++count;
         }
-        return retArray;
+        return prices;
     }
 
     public static string GetCell(string[] row, object column, string defaultValue = "")
