@@ -32,10 +32,10 @@ public class YardUnit : Unit
         // neither exists.
         if (AutomaticWalkTarget)
         {
-            UnitPathMono _upm = AutomaticWalkTarget.GetComponent<UnitPathMono>();
+            UnitPathMono _unitPath = AutomaticWalkTarget.GetComponent<UnitPathMono>();
 
-            if (_upm != null)
-                MoveAround(_upm.Path);
+            if (_unitPath != null)
+                MoveAround(_unitPath.Path);
             else
             {
                 MapObject _mapObject = AutomaticWalkTarget.GetComponent<MapObject>();
@@ -69,24 +69,24 @@ public class YardUnit : Unit
 
     protected override float GetHalfSize()
     {
-        float val = 0.5f;
+        float size = 0.5f;
 
         if (View != null)
-            val = FilterValues.GetValue(View.Entity.EntityData, "size", val);
+            size = FilterValues.GetValue(View.Entity.EntityData, "size", size);
 
         // The "size" value is halved, so the default 0.5 gives 0.25.
-        return val * 0.5f;
+        return size * 0.5f;
     }
 
     protected override float GetSpeed()
     {
-        float val = 1f;
+        float speedFactor = 1f;
 
         if (View != null)
-            val = FilterValues.GetValue(View.Entity.EntityData, "speed", val);
+            speedFactor = FilterValues.GetValue(View.Entity.EntityData, "speed", speedFactor);
 
         // "speed" multiplies Speed. Without a view the unit moves at Speed.
-        return val * Speed;
+        return speedFactor * Speed;
     }
 
     protected override List<Unit> GetOthers()
@@ -94,10 +94,10 @@ public class YardUnit : Unit
         // Requires a view whose entity is an EntityAnimal with a yard.
         EntityYard yard = ((EntityAnimal)View.Entity).Yard;
 
-        List<Unit> l = new List<Unit>(yard.Units.Count);
+        List<Unit> others = new List<Unit>(yard.Units.Count);
         foreach (var u in yard.Units)
-            l.Add(u.unit);
+            others.Add(u.unit);
 
-        return l;
+        return others;
     }
 }
