@@ -44,12 +44,12 @@ public class UIMine : UINeedItem
         var list = new System.Collections.Generic.List<Mimenia.SDK.Items.Item>(items);
         // The basic currency is shown on its own label rather than as an item slot; only the first
         // match is pulled out.
-        var value = list.Find(it => it.Data.id == ItemDatabase.instance.basicCurrencyId);
+        var coins = list.Find(it => it.Data.id == ItemDatabase.instance.basicCurrencyId);
 
-        if (value != null)
+        if (coins != null)
         {
-            coinLabel.text = value.Count.ToString();
-            list.Remove(value);
+            coinLabel.text = coins.Count.ToString();
+            list.Remove(coins);
         }
         else
             coinLabel.text = string.Empty;
