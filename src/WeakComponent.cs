@@ -182,9 +182,9 @@ public class DisposeableUnityObject<T> : IDisposable
     return _wrapper == null ? null : _wrapper.Ref;
   }
 
-  public static implicit operator DisposeableUnityObject<T>(T _texture)
+  public static implicit operator DisposeableUnityObject<T>(T _value)
   {
     // Wrapping a null object gives a null wrapper.
-    return _texture != null ? new DisposeableUnityObject<T> { Ref = _texture } : null;
+    return _value != null ? new DisposeableUnityObject<T> { Ref = _value } : null;
   }
 }
