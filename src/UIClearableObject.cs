@@ -28,17 +28,17 @@ public class UIClearableObject : UIFeedBase
         base.OnClose();
 
         // Unsubscribes from the same event that SetTargets subscribed to.
-        EntityClearable _obj = target as EntityClearable;
-        if (_obj != null)
-            _obj.OnClearEnd -= OnCleared;
+        EntityClearable _clearable = target as EntityClearable;
+        if (_clearable != null)
+            _clearable.OnClearEnd -= OnCleared;
     }
 
     private void OnCleared(bool _cleared)
     {
         if (_cleared)
         {
-            if (target is EntityClearable _obj)
-                _obj.OnClearEnd -= OnCleared;
+            if (target is EntityClearable _clearable)
+                _clearable.OnClearEnd -= OnCleared;
             target = null;
             Close();
         }
