@@ -11,7 +11,7 @@ public class UIDialogButton : UIDialogPart
     public Image ItemIcon;
     public Text ItemCount;
 
-    public override void Init(UIDialog _owmer, UIDialog.Data _data, ref Action _onClosed)
+    public override void Init(UIDialog _owner, UIDialog.Data _data, ref Action _onClosed)
     {
         var info = (Data)_data;
 
@@ -23,8 +23,7 @@ public class UIDialogButton : UIDialogPart
 
         // Old listeners are removed so a reused button doesn't fire earlier actions.
         Button.onClick.RemoveAllListeners();
-        var action = _owmer.ExecuteAndClose(info.OnPressed);
-        Button.onClick.AddListener(action);
+        Button.onClick.AddListener(_owner.ExecuteAndClose(info.OnPressed));
         if (Text != null)
         {
             Text.text = info.Text;
