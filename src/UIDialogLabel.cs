@@ -17,8 +17,8 @@ public class UIDialogLabel : UIDialogPart
         Items.Clear(list != null && list.Items != null ? list.Items.Count : 0);
         for (int i = 0; list != null && list.Items != null && i < list.Items.Count; i++)
         {
-            var icon = Items.GetItem<Text>(i);
-            icon.text = list.Items[i].Data.name + " x" + list.Items[i].Count;
+            var line = Items.GetItem<Text>(i);
+            line.text = list.Items[i].Data.name + " x" + list.Items[i].Count;
         }
     }
 }
