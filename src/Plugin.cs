@@ -11,9 +11,9 @@ public class Plugin : MonoBehaviour
 
     private void Awake()
     {
-        var value = (int)platforms;
+        var selected = (int)platforms;
         var current = (int)BundleManager.platform;
-        var isActive = (value & current) > 0;
+        var isActive = (selected & current) > 0;
 
         if (!isActive) Destroy(this.gameObject);
     }
