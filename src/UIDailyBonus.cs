@@ -93,8 +93,7 @@ public class UIDailyBonus : WindowBase
     private void LoadData()
     {
         var rewards = entityDaily.BonusList;
-        var days = rewards.Length;
-        allDays = new DayItemPrefab[days];
+        allDays = new DayItemPrefab[rewards.Length];
         StopAllCoroutines();
         StartCoroutine(LoadDays(rewards));
     }
