@@ -104,9 +104,9 @@ public class UISuperOfferInterface : WindowBase
             if (myOffer.myGood.Booster == BoosterType.None && item.id == myOffer.myCurrency)
                 continue;
 
-            var good = items.GetItem<ItemPrefab>();
-            good.index = idx++;
-            good.Init(item.Data, Color.clear, item.Count.ToString(), true);
+            var itemPrefab = items.GetItem<ItemPrefab>();
+            itemPrefab.index = idx++;
+            itemPrefab.Init(item.Data, Color.clear, item.Count.ToString(), true);
         }
 
         ClockTick();
