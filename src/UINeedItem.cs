@@ -22,7 +22,7 @@ public class UINeedItem : WindowBase
         okButton.onClick.AddListener(OkButtonClick);
     }
 
-    /// <summary> Shows the needed items; _obj is where the payment's effects start </summary>
+    /// <summary> Shows the needed items; pObj is where the payment's effects start </summary>
     public virtual void SetItems(IList<Item> items, StatisticTag pTag, GameObject pObj)
     {
         needItems = items;
