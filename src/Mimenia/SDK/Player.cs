@@ -866,7 +866,7 @@ namespace Mimenia.SDK
                     // Uses the same rule as IsTimeReachedOffline with the hour fixed at 5. A value
                     // from 1 up to under 2 means a day changed and the player came back on the
                     // next game day, so it counts as daily.
-                    totalDaysSinceLastDateChange = (float) (LastSaveUpdated - new DateTime(LastSave.Year, LastSave.Month, LastSave.Day, 5, 0, 0) + new TimeSpan(LastSave.Hour >= 5 ? 0 : 1, 0, 0, 0))
+                    totalDaysSinceLastDateChange = (float) (LastSaveUpdated - new DateTime(LastSave.Year, LastSave.Month, LastSave.Day, DateChangeHour, 0, 0) + new TimeSpan(LastSave.Hour >= DateChangeHour ? 0 : 1, 0, 0, 0))
                        .TotalDays;
                 }
                 catch (Exception e)
