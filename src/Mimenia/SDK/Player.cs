@@ -715,9 +715,9 @@ namespace Mimenia.SDK
         private IEnumerator doLoad(string _userID = null, bool _loadDefaultOnError = false)
         {
             userID = _userID;
-            // A local load uses the fixed key Sole; a cloud load uses the user id as the cache
+            // A local load uses the fixed key LocalProfileKey; a cloud load uses the user id as the cache
             // key.
-            string saveKey = _userID ?? Sole;
+            string saveKey = _userID ?? LocalProfileKey;
 
             bool isTryingToLoadCloudProfile = _userID != null;
 
@@ -790,7 +790,7 @@ namespace Mimenia.SDK
                         try
                         {
                             //try to load profile from pref
-                            isLoaded = getDataFromPref(Sole, $"data_{i}");
+                            isLoaded = getDataFromPref(LocalProfileKey, $"data_{i}");
                         }
                         catch (Exception e)
                         {
@@ -1175,7 +1175,7 @@ namespace Mimenia.SDK
 
                 // Save only ever writes slot data_0; the older slots change only through rotation
                 // on load.
-                SaveDataOnPref(Sole, param, "data_0");
+                SaveDataOnPref(LocalProfileKey, param, "data_0");
                 
                 PlayerPrefs.Save();
                 LastSaveUpdated = Clocks.DateTimeNow;
@@ -1219,7 +1219,7 @@ namespace Mimenia.SDK
         #endregion
 
         public const int SavesCount = 3;
-        private const string Sole = "NewFarmTown";
+        private const string LocalProfileKey = "NewFarmTown";
 
     }
 }
