@@ -1092,14 +1092,14 @@ namespace Mimenia.SDK
                 // Rotates the backups one slot down: data_1 moves to data_0, data_2 to data_1, and
                 // the old data_0 goes to the last slot. The next Load then tries what was the
                 // second-newest save first.
-                string tmp = PlayerPrefs.GetString("data_" + 0);
+                string newestSave = PlayerPrefs.GetString("data_" + 0);
                 for (int i = 1; i < SavesCount; i++)
                 {
                     if (!PlayerPrefs.HasKey("data_" + i))
                         continue;
                     PlayerPrefs.SetString("data_" + (i - 1), PlayerPrefs.GetString("data_" + i));
                 }
-                PlayerPrefs.SetString("data_" + (SavesCount - 1), tmp);
+                PlayerPrefs.SetString("data_" + (SavesCount - 1), newestSave);
                 PlayerPrefs.Save();
             }
             Current.Load();
