@@ -433,10 +433,8 @@ namespace Mimenia.SDK.BannerRouter
             List<string> keys = new List<string>(installState.Keys);
             List<string> rewards = new List<string>();
 
-            foreach (var key in keys)
+            foreach (var bundle in keys)
             {
-                var bundle = key;
-
                 if ((installState[bundle] == InstallState.GotReward))
                 {
                     continue;
