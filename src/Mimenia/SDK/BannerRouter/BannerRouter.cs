@@ -614,19 +614,19 @@ namespace Mimenia.SDK.BannerRouter
             }
 
             var rnd = UnityEngine.Random.Range(0, sumPerc);
-            var calc = 0;
+            var weightSoFar = 0;
 
             LoadedFile result = null;
             foreach (var file in list)
             {
-                if (result == null || calc < rnd)
+                if (result == null || weightSoFar < rnd)
                 {
                     result = file;
                 }
 
-                calc += file.GetIntValue(FileParam.PERC);
+                weightSoFar += file.GetIntValue(FileParam.PERC);
 
-                if (calc >= rnd)
+                if (weightSoFar >= rnd)
                 {
                     break;
                 }
