@@ -107,14 +107,14 @@ namespace Mimenia.SDK.Plugins
 
 		AdRequest CreateAdRequest()
 		{
-			var kNexus = new AdRequest.Builder();
+			var builder = new AdRequest.Builder();
 			var keywords = BundleManager.AdsKeywords;
 			if (keywords != null)
 			for (int i = keywords.Length - 1; i >= 0; i--)
 			{
-				kNexus.Keywords.Add(keywords[i]);
+				builder.Keywords.Add(keywords[i]);
 			}
-			return kNexus.Build();
+			return builder.Build();
 		}
 		
 		protected override bool rewardVideoReady()
