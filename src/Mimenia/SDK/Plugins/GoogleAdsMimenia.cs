@@ -25,8 +25,8 @@ namespace Mimenia.SDK.Plugins
 				// PoolSize. With 1 stored, a cooldown of 600 and 1500 elapsed, the result is 3
 				// before the cap.
 				var delta = Mathf.FloorToInt((Clocks.time - lastShow) / (float) AdsMimenia.instance.CoolDownTime);
-				var ps = _currentPoolSize + delta;
-				return Math.Min(ps, AdsMimenia.instance.PoolSize);
+				var uncappedPoolSize = _currentPoolSize + delta;
+				return Math.Min(uncappedPoolSize, AdsMimenia.instance.PoolSize);
 			}
 			set
 			{
@@ -34,8 +34,8 @@ namespace Mimenia.SDK.Plugins
 				// Moves lastShow to the latest whole cooldown boundary, so partial progress toward
 				// the next refill is kept. With 1500 elapsed and a cooldown of 600, lastShow
 				// becomes now minus 300.
-				var cd = (Clocks.time - lastShow) % AdsMimenia.instance.CoolDownTime;
-				lastShow = Clocks.time - cd;
+				var partialCooldown = (Clocks.time - lastShow) % AdsMimenia.instance.CoolDownTime;
+				lastShow = Clocks.time - partialCooldown;
 			}
 		}
 
