@@ -157,9 +157,9 @@ namespace Mimenia.SDK.IAP
             {
                 // An offer stays only if it shares at least one spending flag with the player and
                 // the player has reached its start level.
-                bool spendingFlags = (o.spending & Player.Current.LifeTimeValue.Spending) == 0;
-                bool levelAllow = o.LevelStart > Player.Current.level;
-                return spendingFlags || levelAllow;
+                bool sharesNoSpending = (o.spending & Player.Current.LifeTimeValue.Spending) == 0;
+                bool belowStartLevel = o.LevelStart > Player.Current.level;
+                return sharesNoSpending || belowStartLevel;
             }));
             
             // With no match, no offer and no new timeout are set, so the next level-up tries
