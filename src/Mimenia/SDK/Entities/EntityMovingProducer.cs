@@ -86,9 +86,9 @@ namespace Mimenia.SDK.Entities
             // Defaults to 20 charges per feeding when the entity data has no collect_count filter
             // value.
             ChargesMax = FilterValues.GetValue(EntityData, "collect_count", 20);
-            var item = jobs.Settings.RecipeList.First();
+            var recipe = jobs.Settings.RecipeList.First();
             // The first component of the first recipe is what the producer asks to be fed.
-            Request = item != null ? item.Components.First() : null;
+            Request = recipe != null ? recipe.Components.First() : null;
         }
 
         public override void Start()
