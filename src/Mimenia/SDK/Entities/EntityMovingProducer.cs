@@ -101,7 +101,7 @@ namespace Mimenia.SDK.Entities
             map.FocusOnTap = IsHungry;
         }
 
-        private void EntityMovingProducer_OnCollect(EntityProducer obj)
+        private void EntityMovingProducer_OnCollect(EntityProducer _producer)
         {
             if (Unit != null)
             {
@@ -124,7 +124,7 @@ namespace Mimenia.SDK.Entities
             }
         }
         
-        private void EntityProducer_OnReady(EntityProducer obj)
+        private void EntityProducer_OnReady(EntityProducer _producer)
         {
             UpdateFocus();
             if (map != null && map.mapObject != null)
