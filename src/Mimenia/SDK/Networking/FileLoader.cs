@@ -294,9 +294,9 @@ namespace Mimenia.SDK.Networking
             }
 
             JsonArray array = JsonArray.FromJson(_data);
-            foreach (JsonObject obj in array)
+            foreach (JsonObject entry in array)
             {
-                GetFile(obj);
+                GetFile(entry);
             }
         }
     }
