@@ -36,12 +36,12 @@ namespace Mimenia.SDK.Items
         /// </summary>
         public static Item[] AsItems(IList<ItemLight> _items)
         {
-            Item[] itms = new Item[_items.Count];
+            Item[] items = new Item[_items.Count];
 
             for (int i = _items.Count - 1; i >= 0; i--)
-                itms[i] = _items[i].AsItem;
+                items[i] = _items[i].AsItem;
 
-            return itms;
+            return items;
         }
     }
 }
