@@ -715,9 +715,9 @@ namespace Mimenia.SDK
         private IEnumerator doLoad(string _userID = null, bool _loadDefaultOnError = false)
         {
             userID = _userID;
-            // A local load uses the fixed key Sole; a cloud load uses the user id as the cache
+            // A local load uses the fixed key LocalProfileKey; a cloud load uses the user id as the cache
             // key.
-            string saveKey = _userID ?? Sole;
+            string saveKey = _userID ?? LocalProfileKey;
 
             bool isTryingToLoadCloudProfile = _userID != null;
 
@@ -790,7 +790,7 @@ namespace Mimenia.SDK
                         try
                         {
                             //try to load profile from pref
-                            isLoaded = getDataFromPref(Sole, $"data_{i}");
+                            isLoaded = getDataFromPref(LocalProfileKey, $"data_{i}");
                         }
                         catch (Exception e)
                         {
@@ -866,7 +866,7 @@ namespace Mimenia.SDK
                     // Uses the same rule as IsTimeReachedOffline with the hour fixed at 5. A value
                     // from 1 up to under 2 means a day changed and the player came back on the
                     // next game day, so it counts as daily.
-                    totalDaysSinceLastDateChange = (float) (LastSaveUpdated - new DateTime(LastSave.Year, LastSave.Month, LastSave.Day, 5, 0, 0) + new TimeSpan(LastSave.Hour >= 5 ? 0 : 1, 0, 0, 0))
+                    totalDaysSinceLastDateChange = (float) (LastSaveUpdated - new DateTime(LastSave.Year, LastSave.Month, LastSave.Day, DateChangeHour, 0, 0) + new TimeSpan(LastSave.Hour >= DateChangeHour ? 0 : 1, 0, 0, 0))
                        .TotalDays;
                 }
                 catch (Exception e)
@@ -1092,14 +1092,14 @@ namespace Mimenia.SDK
                 // Rotates the backups one slot down: data_1 moves to data_0, data_2 to data_1, and
                 // the old data_0 goes to the last slot. The next Load then tries what was the
                 // second-newest save first.
-                string tmp = PlayerPrefs.GetString("data_" + 0);
+                string newestSave = PlayerPrefs.GetString("data_" + 0);
                 for (int i = 1; i < SavesCount; i++)
                 {
                     if (!PlayerPrefs.HasKey("data_" + i))
                         continue;
                     PlayerPrefs.SetString("data_" + (i - 1), PlayerPrefs.GetString("data_" + i));
                 }
-                PlayerPrefs.SetString("data_" + (SavesCount - 1), tmp);
+                PlayerPrefs.SetString("data_" + (SavesCount - 1), newestSave);
                 PlayerPrefs.Save();
             }
             Current.Load();
@@ -1175,7 +1175,7 @@ namespace Mimenia.SDK
 
                 // Save only ever writes slot data_0; the older slots change only through rotation
                 // on load.
-                SaveDataOnPref(Sole, param, "data_0");
+                SaveDataOnPref(LocalProfileKey, param, "data_0");
                 
                 PlayerPrefs.Save();
                 LastSaveUpdated = Clocks.DateTimeNow;
@@ -1219,7 +1219,7 @@ namespace Mimenia.SDK
         #endregion
 
         public const int SavesCount = 3;
-        private const string Sole = "NewFarmTown";
+        private const string LocalProfileKey = "NewFarmTown";
 
     }
 }
