@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (part 10: inspector and component attributes; they carry no behaviour
-// except RequireComponent, which AddComponent honours, and RuntimeInitializeOnLoadMethod, run by EngineHost).
+// Stand-in for the Unity engine: inspector and component attributes; they carry no behaviour
+// except RequireComponent, which AddComponent honours, and RuntimeInitializeOnLoadMethod, run by EngineHost.
 using System;
 
 namespace UnityEngine

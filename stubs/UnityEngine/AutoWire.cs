@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 17: AutoWire - blank stand-ins for the references a scene or prefab would set).
+// Stand-in for the Unity engine: AutoWire - blank stand-ins for the references a scene or prefab would set.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 5: coroutines and yield instructions).
+// Stand-in for the Unity engine: coroutines and yield instructions.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 7: Debug, Application, Screen, Input).
+// Stand-in for the Unity engine: Debug, Application, Screen, Input.
 using System;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 14: UnityEngine.EventSystems - pointer data and handler interfaces).
+// Stand-in for the Unity engine: UnityEngine.EventSystems - pointer data and handler interfaces.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems

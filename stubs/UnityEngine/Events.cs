@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 12: UnityEngine.Events).
+// Stand-in for the Unity engine: UnityEngine.Events.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 2: GameObject, Component, Behaviour).
+// Stand-in for the Unity engine: GameObject, Component, Behaviour.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

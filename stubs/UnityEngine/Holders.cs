@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 11: rendering, animation, particles, physics and camera as plain holders).
+// Stand-in for the Unity engine: rendering, animation, particles, physics and camera as plain holders.
 using System.Collections.Generic;
 
 namespace UnityEngine

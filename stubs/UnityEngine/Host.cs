@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 6: time, and EngineHost - the host that runs the frames; not Unity API).
+// Stand-in for the Unity engine: time, and EngineHost - the host that runs the frames; not Unity API.
 using System;
 using System.IO;
 

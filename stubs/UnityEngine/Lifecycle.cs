@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 4: MonoBehaviour, the object registry and the lifecycle calls).
+// Stand-in for the Unity engine: MonoBehaviour, the object registry and the lifecycle calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 9: vectors, quaternions, matrices, colours, bounds, Mathf, Random).
+// Stand-in for the Unity engine: vectors, quaternions, matrices, colours, bounds, Mathf, Random.
 using System;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 15: WWW and UnityEngine.Networking, answered by in-process stand-in servers).
+// Stand-in for the Unity engine: WWW and UnityEngine.Networking, answered by in-process stand-in servers.
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 1: Object, Instantiate, Destroy).
+// Stand-in for the Unity engine: Object, Instantiate, Destroy.
 using System;
 using System.Collections;
 using System.Collections.Generic;

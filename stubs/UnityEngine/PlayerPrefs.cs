@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 8: PlayerPrefs, kept in a JSON file in EngineHost.DataFolder).
+// Stand-in for the Unity engine: PlayerPrefs, kept in a JSON file in EngineHost.DataFolder.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;

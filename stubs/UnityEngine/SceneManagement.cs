@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 16: UnityEngine.SceneManagement - no scene assets, loads just complete).
+// Stand-in for the Unity engine: UnityEngine.SceneManagement - no scene assets, loads just complete.
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (part 13: UnityEngine.UI - plain holders of what the code sets).
+// Stand-in for the Unity engine: UnityEngine.UI - plain holders of what the code sets.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
