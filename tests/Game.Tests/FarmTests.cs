@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary> J3: farms, plants and houses, and the job queue they rest on </summary>
+    /// <summary> Farms, plants and houses, and the job queue they rest on </summary>
     public class FarmTests : GameTest
     {
         private const int Wheat = 10, Apple = 12;

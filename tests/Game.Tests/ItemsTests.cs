@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary> J2: items, storage and every payment through Payment </summary>
+    /// <summary> Items, storage and every payment through Payment </summary>
     public class ItemsTests : GameTest
     {
         private static int Coins => ItemDatabase.instance.basicCurrencyId;

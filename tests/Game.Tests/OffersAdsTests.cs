@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary> The special offers (J8) and the rewarded videos (J9) </summary>
+    /// <summary> The special offers and the rewarded videos </summary>
     public class OffersAdsTests : GameTest
     {
         private static int Count(Player _p, int _id) => _p.Items.ItemCount(_id);
