@@ -58,7 +58,7 @@ namespace Game.Tests
         {
             var player = StartGame();
             PlayerInput.Tap("Area 1");
-            int coins = player.Items.ItemCount(Coins), gems = player.Items.ItemCount(Gems), xp = player.Items.ItemCount(Experience);
+            int coins = player.Items.ItemCount(Coins), gems = player.Items.ItemCount(Gems), experience = player.Items.ItemCount(Experience);
 
             PlayerInput.Tap("Area 2");
             Assert.False(Zone(2).Unlocked);
@@ -70,7 +70,7 @@ namespace Game.Tests
             Assert.True(Zone(2).Unlocked);
             // One gem for the speed-up, one gem in the reward
             Assert.Equal(gems, player.Items.ItemCount(Gems));
-            Assert.Equal(xp + 15, player.Items.ItemCount(Experience));
+            Assert.Equal(experience + 15, player.Items.ItemCount(Experience));
         }
 
         [Fact]
@@ -79,7 +79,7 @@ namespace Game.Tests
             var player = StartGame();
             PlayerInput.Tap("Area 1");
             PlayerInput.Tap("Area 2");
-            int xp = player.Items.ItemCount(Experience);
+            int experience = player.Items.ItemCount(Experience);
             Quit();
             // The time passes while the game is closed.
             var slot = JsonObject.FromJson(PlayerPrefs.GetString("data_0"));
@@ -100,11 +100,11 @@ namespace Game.Tests
 
             Assert.True(Zone(2).Unlocked);
             Assert.Equal(1, unlocks);
-            Assert.Equal(xp + 15, player.Items.ItemCount(Experience));
+            Assert.Equal(experience + 15, player.Items.ItemCount(Experience));
             // The reward is granted once.
             player = Restart();
             Assert.True(Zone(2).Unlocked);
-            Assert.Equal(xp + 15, player.Items.ItemCount(Experience));
+            Assert.Equal(experience + 15, player.Items.ItemCount(Experience));
         }
 
         [Fact]
@@ -122,10 +122,10 @@ namespace Game.Tests
             Assert.Equal(finish, Zone(2).UnlockFinishTime);
             Assert.True(Statue(player).IsClickable);
             Assert.Equal(SwitchType.ON, Bridge());
-            int xp = player.Items.ItemCount(Experience);
+            int experience = player.Items.ItemCount(Experience);
             EngineHost.Run(32f);
             Assert.True(Zone(2).Unlocked);
-            Assert.Equal(xp + 15, player.Items.ItemCount(Experience));
+            Assert.Equal(experience + 15, player.Items.ItemCount(Experience));
         }
 
         [Fact]

@@ -159,17 +159,17 @@ namespace Game.Tests
             var wharf = player.Entities.GetEntity<EntityWharf>();
             EngineHost.Run(5);
             // min(20 + C * 10, 120)
-            var outs = new List<int>();
+            var secondsAway = new List<int>();
             for (int i = 0; i < 2; i++)
             {
                 EngineHost.Run(wharf.SecondsTillArrival + 2);
                 Assert.False(wharf.IsTask);
-                outs.Add(wharf.SecondsTillArrival);
+                secondsAway.Add(wharf.SecondsTillArrival);
                 wharf.SpeedUp();
                 EngineHost.Run(6);
             }
-            Assert.InRange(outs[0], 28, 30);
-            Assert.InRange(outs[1], 38, 40);
+            Assert.InRange(secondsAway[0], 28, 30);
+            Assert.InRange(secondsAway[1], 38, 40);
             Assert.Equal(2, wharf.SendCount);
             Assert.Equal(40, wharf.CooldownIn);
             wharf.SendCount = 20;

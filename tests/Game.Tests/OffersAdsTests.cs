@@ -14,7 +14,7 @@ namespace Game.Tests
     /// <summary> The special offers and the rewarded videos </summary>
     public class OffersAdsTests : GameTest
     {
-        private static int Count(Player _p, int _id) => _p.Items.ItemCount(_id);
+        private static int Count(Player _player, int _id) => _player.Items.ItemCount(_id);
         private static T Window<T>() where T : WindowBase => GUIManager.Instance.GetWindow<T>();
 
         /// <summary> Runs the game, closing the windows that pop up (daily bonus, vote), until the offer's delay has passed </summary>

@@ -14,8 +14,8 @@ namespace Game.Tests
     /// <summary> The daily bonus, the subscription with its VIP boosters, and the bank's purchases </summary>
     public class StoreTests : GameTest
     {
-        private static int Coins(Player _p) => _p.Items.ItemCount(ItemDatabase.instance.basicCurrencyId);
-        private static int Gems(Player _p) => _p.Items.ItemCount(ItemDatabase.instance.bankCurrencyId);
+        private static int Coins(Player _player) => _player.Items.ItemCount(ItemDatabase.instance.basicCurrencyId);
+        private static int Gems(Player _player) => _player.Items.ItemCount(ItemDatabase.instance.bankCurrencyId);
         private static T Window<T>() where T : WindowBase => GUIManager.Instance.GetWindow<T>();
 
         /// <summary> Tap the subscription building and press its buy button </summary>
