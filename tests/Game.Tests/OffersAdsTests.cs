@@ -45,10 +45,10 @@ namespace Game.Tests
             var screen = ScreenText.Show();
             Assert.Contains("0.99 $", screen);
             Assert.Contains("1000", screen);
-            int coins = Count(player, 1);
+            int coins = Count(player, ItemDatabase.instance.basicCurrencyId);
             PlayerInput.Click("buyNowButton");
             EngineHost.Run(1f);
-            Assert.Equal(coins, Count(player, 1));
+            Assert.Equal(coins, Count(player, ItemDatabase.instance.basicCurrencyId));
             Assert.Equal("offer_coins", SpecialOffers.Offer?._tag);
 
             Restart();
@@ -67,8 +67,8 @@ namespace Game.Tests
         {
             var player = StartGame();
             // Against the norms at level 2 (400 coins, about 12 gems), the start holds 200 coins and 10 gems.
-            player.Items.AddItem(1, _coins);
-            player.Items.AddItem(2, _gems);
+            player.Items.AddItem(ItemDatabase.instance.basicCurrencyId, _coins);
+            player.Items.AddItem(ItemDatabase.instance.bankCurrencyId, _gems);
             player.Items.AddItem(ItemDatabase.instance.experienceId, 10);
             WaitForOffer();
             Assert.Equal(_offer, SpecialOffers.Offer._tag);
