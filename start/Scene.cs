@@ -48,9 +48,9 @@ namespace Start
             }
             LinkDialogParts(gui.GetComponentInChildren<UIDialog>(true));
             // The language list's row prefab: its text in the game's main font, as the asset has it
-            var rows = (GameObject) typeof(GUIList).GetField("Prefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gui.GetComponentInChildren<UILanguageSelect>(true).Options);
-            rows.SetActive(false);
-            rows.AddComponent<UILanguageSelectButton>().Text.font = LanguageFontSwapperSettings.GetFont("Main");
+            var rowPrefab = (GameObject) typeof(GUIList).GetField("Prefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gui.GetComponentInChildren<UILanguageSelect>(true).Options);
+            rowPrefab.SetActive(false);
+            rowPrefab.AddComponent<UILanguageSelectButton>().Text.font = LanguageFontSwapperSettings.GetFont("Main");
             Gui = gui.AddComponent<GUIManager>();
             gui.SetActive(true);
             BuildHud(gui.transform);
