@@ -137,8 +137,8 @@ namespace UnityEngine
             s_RuntimeInitDone = true;
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                var n = asm.GetName().Name ?? "";
-                if (asm.IsDynamic || n.StartsWith("System") || n.StartsWith("Microsoft") || n.StartsWith("xunit") || n == "netstandard" || n == "mscorlib") continue;
+                var name = asm.GetName().Name ?? "";
+                if (asm.IsDynamic || name.StartsWith("System") || name.StartsWith("Microsoft") || name.StartsWith("xunit") || name == "netstandard" || name == "mscorlib") continue;
                 Type[] types;
                 try { types = asm.GetTypes(); }
                 catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }

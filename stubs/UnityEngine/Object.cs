@@ -24,8 +24,8 @@ namespace UnityEngine
 
         public static bool operator ==(Object a, Object b)
         {
-            bool an = IsNull(a), bn = IsNull(b);
-            if (an || bn) return an && bn;
+            bool aIsNull = IsNull(a), bIsNull = IsNull(b);
+            if (aIsNull || bIsNull) return aIsNull && bIsNull;
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
@@ -124,7 +124,7 @@ namespace UnityEngine
             go.m_ActiveSelf = original.m_ActiveSelf;
             go.tag = original.tag;
             map[original] = go;
-            var ot = original.transform;
+            var originalTransform = original.transform;
             foreach (var c in original.m_Components)
             {
                 Component clone;
@@ -137,13 +137,13 @@ namespace UnityEngine
                 map[c] = clone;
                 pairs.Add((c, clone));
             }
-            go.transform.localPosition = ot.localPosition;
-            go.transform.localRotation = ot.localRotation;
-            go.transform.localScale = ot.localScale;
-            foreach (var child in ot.m_Children)
+            go.transform.localPosition = originalTransform.localPosition;
+            go.transform.localRotation = originalTransform.localRotation;
+            go.transform.localScale = originalTransform.localScale;
+            foreach (var child in originalTransform.m_Children)
             {
-                var cc = CreateShell(child.gameObject, map, pairs);
-                cc.transform.SetParentRaw(go.transform, false);
+                var childClone = CreateShell(child.gameObject, map, pairs);
+                childClone.transform.SetParentRaw(go.transform, false);
             }
             return go;
         }
