@@ -11,10 +11,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary> The special offers (J8) and the rewarded videos (J9) </summary>
+    /// <summary> The special offers and the rewarded videos </summary>
     public class OffersAdsTests : GameTest
     {
-        private static int Count(Player _p, int _id) => _p.Items.ItemCount(_id);
+        private static int Count(Player _player, int _id) => _player.Items.ItemCount(_id);
         private static T Window<T>() where T : WindowBase => GUIManager.Instance.GetWindow<T>();
 
         /// <summary> Runs the game, closing the windows that pop up (daily bonus, vote), until the offer's delay has passed </summary>
@@ -45,10 +45,10 @@ namespace Game.Tests
             var screen = ScreenText.Show();
             Assert.Contains("0.99 $", screen);
             Assert.Contains("1000", screen);
-            int coins = Count(player, 1);
+            int coins = Count(player, ItemDatabase.instance.basicCurrencyId);
             PlayerInput.Click("buyNowButton");
             EngineHost.Run(1f);
-            Assert.Equal(coins, Count(player, 1));
+            Assert.Equal(coins, Count(player, ItemDatabase.instance.basicCurrencyId));
             Assert.Equal("offer_coins", SpecialOffers.Offer?._tag);
 
             Restart();
@@ -67,8 +67,8 @@ namespace Game.Tests
         {
             var player = StartGame();
             // Against the norms at level 2 (400 coins, about 12 gems), the start holds 200 coins and 10 gems.
-            player.Items.AddItem(1, _coins);
-            player.Items.AddItem(2, _gems);
+            player.Items.AddItem(ItemDatabase.instance.basicCurrencyId, _coins);
+            player.Items.AddItem(ItemDatabase.instance.bankCurrencyId, _gems);
             player.Items.AddItem(ItemDatabase.instance.experienceId, 10);
             WaitForOffer();
             Assert.Equal(_offer, SpecialOffers.Offer._tag);
