@@ -124,6 +124,7 @@ public class UIDailyBonus : WindowBase
 
     private void CollectAll()
     {
-        entityDaily?.DoCollect();
+        if (entityDaily != null)
+            entityDaily.DoCollect();
     }
 }
